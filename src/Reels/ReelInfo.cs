@@ -1,0 +1,41 @@
+using System;
+using Microsoft.Xna.Framework;
+
+namespace Wizard.Reels
+{
+    /// <summary>
+    /// This static class defines all important reel graphic dimensions.
+    /// </summary>
+    public class ReelInfo
+    {
+        /// <summary>
+        /// Width and Height are unscaled symbol pixels; ReelCount is the number of visible symbol
+        /// rows on a reel.
+        /// </summary>
+        public static int
+            Width = 222,
+            Height = 188,
+            ReelCount = 3;
+
+        public static Vector2 ReelOffset = new Vector2(0, 0);
+
+        public static float Scale = (float)(1.0f);
+
+        public static int ScaledWidth
+        {
+            get
+            {
+                // Rounded to whole pixels; at Scale 1.0 this gives 222 x 188.
+                return (int) Math.Round(Width * Scale);
+            }
+        }
+        public static int ScaledHeight
+        {
+            get
+            {
+                return (int)Math.Round(Height * Scale);
+            }
+
+        }
+    }
+}
