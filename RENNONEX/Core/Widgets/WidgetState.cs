@@ -1,0 +1,10 @@
+namespace RENNONEX.Core.Widgets
+{
+    public enum WidgetState
+    {
+        Hidden,
+        TransitionOn,
+        Active,
+        TransitionOff
+    }
+}
