@@ -179,6 +179,7 @@ namespace Tests
                 Assert.Equal(222, symbols.SourceRectangle(14).Width);
                 using (StreamReader reader = new StreamReader(content.OpenStreamRaw("Content/Games/Wizard/parsheet.dat")))
                     Assert.Equal(5, reader.ReadToEnd().Trim().Split('\n').Length);
+                content.OpenStreamRaw("Content/Core/Sounds/Click.wav").Dispose();
                 content.Unload();
                 Assert.True(background.IsDisposed);
                 Assert.True(symbols.Texture.IsDisposed);

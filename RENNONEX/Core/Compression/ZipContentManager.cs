@@ -83,11 +83,17 @@ namespace RENNONEX.Core.Compression
         }
 
         /// <summary>
-        /// Opens a file of the content folder; the path includes the root directory.
+        /// Opens a file of the content folder; the path includes the root directory. As on the
+        /// system the content was made on, a name may differ from the file's in case only.
         /// </summary>
         public Stream OpenStreamRaw(string fileName)
         {
-            return TitleContainer.OpenStream(fileName);
+            string path = Path.Combine(AppContext.BaseDirectory, fileName);
+            if (!File.Exists(path) && Directory.Exists(Path.GetDirectoryName(path)))
+                foreach (string file in Directory.GetFiles(Path.GetDirectoryName(path)))
+                    if (string.Equals(file, path, StringComparison.OrdinalIgnoreCase))
+                        path = file;
+            return File.OpenRead(path);
         }
 
         public override void Unload()
