@@ -103,7 +103,7 @@ namespace RENNONEX.Core.Widgets
             spriteBatch = new SpriteBatch(GraphicsDevice);
         }
 
-        private Widget[] Snapshot()
+        internal Widget[] Snapshot()
         {
             lock (widgets)
                 return widgets.ToArray();
