@@ -1,4 +1,12 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using Microsoft.Xna.Framework;
+using RENNONEX.Core.Logic;
+using RENNONEX.Core.Widgets;
 using Xunit;
 
 namespace Tests
@@ -18,6 +26,79 @@ namespace Tests
         {
             GraphicsDeviceManager graphics = new GraphicsDeviceManager(this);
             ((IGraphicsDeviceManager)graphics).CreateDevice();
+        }
+    }
+
+    /// <summary>
+    /// Runs a real game on the test thread and plays steps on its game thread: each step is tried
+    /// once a frame until it returns true; after the last one the game exits.
+    /// </summary>
+    public class GameDriver : GameComponent
+    {
+        private readonly Queue<Func<bool>> steps = new Queue<Func<bool>>();
+        private TimeSpan stepTime;
+        private int done;
+
+        public GameDriver(Game game)
+            : base(game)
+        {
+            game.Components.Add(this);
+        }
+
+        public GameDriver Then(Func<bool> step)
+        {
+            steps.Enqueue(step);
+            return this;
+        }
+
+        public GameDriver Then(Action action)
+        {
+            return Then(() => { action(); return true; });
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            stepTime += gameTime.ElapsedGameTime;
+            Assert.True(stepTime < TimeSpan.FromSeconds(30), "step " + done + " did not finish");
+            if (steps.Count == 0)
+                Game.Exit();
+            else if (steps.Peek()())
+            {
+                steps.Dequeue();
+                done++;
+                stepTime = TimeSpan.Zero;
+            }
+        }
+
+        public void Run()
+        {
+            using (Game)
+                Game.Run();
+            Assert.Empty(steps);
+        }
+
+        /// <summary>The widgets the game's manager holds, of a type.</summary>
+        public static T Widget<T>(Game game)
+        {
+            WidgetManager manager = game.Components.OfType<WidgetManager>().Single();
+            return manager.Snapshot().OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>A private field of the first commit's classes.</summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        /// <summary>Starts the game server stand-in on a free loopback port and points the account at it.</summary>
+        public static GameServer.Server StartServer()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            PlayerAccount.Instance.ServerUrl = "http://127.0.0.1:" + port + "/";
+            return new GameServer.Server(port);
         }
     }
 }
