@@ -1,11 +1,8 @@
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
-using Android.Graphics;
 using Android.OS;
-using Android.Runtime;
 using Android.Views;
-using Android.Widget;
 using Microsoft.Xna.Framework;
 using Wizard.GameScreens;
 

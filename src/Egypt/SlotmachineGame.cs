@@ -153,6 +153,7 @@ namespace Egypt
             this.loadingScreen = new LoadingScreen(widgetManager, null);
             this.loadingScreen.ContentName = "startscreen";
             this.loadingScreen.FadeInTransition(TimeSpan.FromSeconds(1));
+            this.loadingScreen.AfterOutTransition += new EventHandler(loadingScreen_AfterOutTransition);
             
             widgetManager.AddWidget(gamescreen);
             // The loading screen is added last so it sits above the hidden game screen.
@@ -173,9 +174,6 @@ namespace Egypt
             }
         }
 
-        /// <summary>
-        /// This handler is not attached to the loading screen here.
-        /// </summary>
         void loadingScreen_AfterOutTransition(object sender, EventArgs e)
         {
             // Without a ready store the trial state is not yet known, so the ad is deferred to

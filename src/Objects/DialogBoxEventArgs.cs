@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENNONEX.Core;
-using RENNONEX.Core.Sound;
 using RENNONEX.Core.Widgets;
 using RENNONEX.Core.Interfaces;
 using RENNONEX.Core.SpriteBatchExt;

@@ -17,6 +17,9 @@ namespace Wizard.Reels
             Height = 188,
             ReelCount = 3;
 
+        // MirrorHeight is the rows of the board; ReelStartOffset the frames between reel starts.
+        public static int MirrorHeight = 3, ReelStartOffset = 2;
+
         public static Vector2 ReelOffset = new Vector2(0, 0);
 
         public static float Scale = (float)(1.0f);

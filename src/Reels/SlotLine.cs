@@ -5,13 +5,9 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
 using RENNONEX.Core.Animation;
-using RENNONEX.Core.World;
-using RENNONEX.Core.Graphics;
 using RENNONEX.Core.Timer;
-using RENNONEX.Core.Sound;
 using RENNONEX.Core.Interfaces;
 using RENNONEX.Core.Widgets;
-using RENNONEX.Core.Motorhead;
 
 using Wizard.Logic;
 using SpriteSheetRuntime;

@@ -72,7 +72,9 @@ namespace Wizard.Reels
 		internal Objects.ReelHeader header;
 		private DepthStencilState stencilMask = null;
 		private DepthStencilState stencilTexture = null;
-		bool[] shiftmap = new bool[ReelInfo.ReelCount];
+		// The number of reels (ReelInfo.ReelCount is the rows of a reel).
+		internal const int Reels = 5;
+		bool[] shiftmap = new bool[Reels];
 
 		private bool transforming = false;
 		#endregion
@@ -84,7 +86,7 @@ namespace Wizard.Reels
 			stopValues = new SlotMatrix();
 			oldStopValues = new SlotMatrix();
 			payLines = new PayLines();
-			animationMap = new int[ReelInfo.ReelCount, ReelInfo.MirrorHeight];
+			animationMap = new int[Reels, ReelInfo.MirrorHeight];
 			aniPlayer = new Objects.AnimationPlayer(manager, this);
 			aniPlayer.Visible = true;
 			slotAnimations = new Objects.SlotAnimations(manager, this, aniPlayer, slotLines, this);
@@ -615,7 +617,7 @@ namespace Wizard.Reels
 				// The width runs from the left edge of the first reel to the right edge of the
 				// last one. The height of 564 matches the shake mask.
 				Rectangle winRect = new Rectangle(slotLines[0].SlotX, slotLines[0].SlotY(0),
-					slotLines[ReelInfo.ReelCount - 1].SlotX + ReelInfo.ScaledWidth -
+					slotLines[Reels - 1].SlotX + ReelInfo.ScaledWidth -
 					slotLines[0].SlotX, 564);
 				spriteBatch.Draw(textureBlank, winRect, Color.Transparent);
 			}
@@ -722,7 +724,7 @@ namespace Wizard.Reels
 		protected void InitLines()
 		{
 			int startx = 132;
-			for (int l = 0; l < ReelInfo.ReelCount; l++)
+			for (int l = 0; l < Reels; l++)
 			{
 				int starty = 65;
 				SlotLine tempSlot = new SlotLine(manager, this, l);
@@ -887,7 +889,7 @@ namespace Wizard.Reels
 				// The wild-shift flag applies only during the feature. The last argument passes
 				// this reel's index when the next reel has a shifted wild, and -1 otherwise. The
 				// range check keeps shiftmap[l + 1] inside its bounds on the last reel.
-				slotLines[l].Spin(stopValues, starttime, shiftmap[l] && Feature, ((l + 1) < ReelInfo.ReelCount) && shiftmap[l + 1] ? l : -1);
+				slotLines[l].Spin(stopValues, starttime, shiftmap[l] && Feature, ((l + 1) < Reels) && shiftmap[l + 1] ? l : -1);
 				if (l < slotLines.Count - 1)
 				{
 					starttime += ReelInfo.ReelStartOffset; // next slot starts startpoint+2 frames later..
@@ -945,7 +947,7 @@ namespace Wizard.Reels
 
 		public void StartSlotAnimationByMap(bool force)
 		{
-			int[,] animationmap = new int[ReelInfo.ReelCount, ReelInfo.MirrorHeight];
+			int[,] animationmap = new int[Reels, ReelInfo.MirrorHeight];
 			payLines.ToAnimationMap(ref animationmap, (scatterCount > 2) || feature);
 			for (int li = animationmap.GetLowerBound(0); li <= animationmap.GetUpperBound(0); li++)
 			{
@@ -975,7 +977,7 @@ namespace Wizard.Reels
 		/// </summary>
 		public void SwitchLightByMap()
 		{
-			int[,] animationmap = new int[ReelInfo.ReelCount, ReelInfo.MirrorHeight];
+			int[,] animationmap = new int[Reels, ReelInfo.MirrorHeight];
 			payLines.ToAnimationMap(ref animationmap, feature);
 			for (int li = animationmap.GetLowerBound(0); li <= animationmap.GetUpperBound(0); li++)
 			{
@@ -988,7 +990,7 @@ namespace Wizard.Reels
 
 		public void SwitchLightByLine(PayLine line, bool feature)
 		{
-			int[,] animationmap = new int[ReelInfo.ReelCount, ReelInfo.MirrorHeight];
+			int[,] animationmap = new int[Reels, ReelInfo.MirrorHeight];
 			line.ToAnimationMap(ref animationmap, true, feature);
 			for (int li = animationmap.GetLowerBound(0); li <= animationmap.GetUpperBound(0); li++)
 			{
@@ -1253,7 +1255,7 @@ namespace Wizard.Reels
 			{
 				return;
 			}
-			Vector2[] line = new Vector2[ReelInfo.ReelCount];
+			Vector2[] line = new Vector2[Slotmachine.Reels];
 			payline.ToIndexMap(ref line);
 			for (int l = line.GetLowerBound(0); l <= line.GetUpperBound(0); l++)
 			{

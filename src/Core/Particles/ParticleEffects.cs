@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using RENNONEX.Core.Interfaces;
-using RENNONEX.Core.Effects;
 using RENNONEX.Core.Widgets;
 using RENNONEX.Core.SpriteBatchExt;
 
