@@ -21,6 +21,7 @@ namespace RENNONEX.Core.Widgets
         protected float transitionPosition = 1f;
         private TimeSpan transitionTime;
         private bool exitUnload, exitRemove;
+        private TimeSpan transitionUpdated = TimeSpan.MinValue;
 
         public event EventHandler AfterInTransition;
         public event EventHandler AfterOutTransition;
@@ -78,8 +79,13 @@ namespace RENNONEX.Core.Widgets
             }
         }
 
+        /// <summary>
+        /// Moves a running fade on; a widget that is not the manager's is moved on by its owner's
+        /// call of Update.
+        /// </summary>
         public virtual void Update(GameTime gameTime)
         {
+            UpdateTransition(gameTime);
         }
 
         public virtual void Draw(SpriteBatch spriteBatch)
@@ -133,8 +139,16 @@ namespace RENNONEX.Core.Widgets
         }
 
         /// <summary>
-        /// Moves a running fade on; the manager calls it every frame.
+        /// Moves a running fade on once a frame; the manager calls it every frame.
         /// </summary>
+        internal void UpdateTransition(GameTime gameTime)
+        {
+            if (gameTime.TotalGameTime == transitionUpdated)
+                return;
+            transitionUpdated = gameTime.TotalGameTime;
+            UpdateTransition(gameTime.ElapsedGameTime);
+        }
+
         internal void UpdateTransition(TimeSpan elapsed)
         {
             if (State != WidgetState.TransitionOn && State != WidgetState.TransitionOff)

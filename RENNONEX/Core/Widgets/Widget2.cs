@@ -43,6 +43,7 @@ namespace RENNONEX.Core.Widgets
         public override void Update(GameTime gameTime)
         {
             DoUpdate(gameTime);
+            base.Update(gameTime);
         }
 
         public override void Draw(SpriteBatch spriteBatch)

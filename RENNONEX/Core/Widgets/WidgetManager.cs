@@ -4,6 +4,7 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENNONEX.Core.Compression;
 using RENNONEX.Core.Interfaces;
@@ -29,7 +30,7 @@ namespace RENNONEX.Core.Widgets
         private readonly List<GestureSample> gestures = new List<GestureSample>();
         private SpriteBatch spriteBatch;
         private volatile Loading loading;
-        private bool initialized;
+        private bool initialized, mouseDown;
 
         public event EventHandler OnLoadingComplete;
         public event EventHandler OnLoadingThread;
@@ -151,19 +152,39 @@ namespace RENNONEX.Core.Widgets
             gestures.Clear();
             while (TouchPanel.IsGestureAvailable)
                 gestures.Add(TouchPanel.ReadGesture());
+            if (touchState.Count == 0)
+                touchState = MouseTouch(gameTime);
 
             foreach (Widget w in Snapshot())
             {
                 // A widget added after loading is loaded here, on the game thread.
                 if (loading == Loading.Complete && !w.ManualLoading && !w.IsLoaded)
                     LoadWidget(w);
-                w.UpdateTransition(gameTime.ElapsedGameTime);
+                w.UpdateTransition(gameTime);
                 if (IsActive(w))
                 {
                     w.HandleInput(touchState, gestures);
                     w.Update(gameTime);
                 }
             }
+        }
+
+        /// <summary>
+        /// The desktop's touch panel reports no touches: where the game asks for the mouse as a
+        /// touch point and for mouse gestures, the left button is the touch and a click a Tap.
+        /// </summary>
+        private TouchCollection MouseTouch(GameTime gameTime)
+        {
+            MouseState mouse = Mouse.GetState();
+            bool down = mouse.LeftButton == ButtonState.Pressed, wasDown = mouseDown;
+            Vector2 position = mouse.Position.ToVector2();
+            mouseDown = down;
+            if (wasDown && !down && TouchPanel.EnableMouseGestures && (TouchPanel.EnabledGestures & GestureType.Tap) != 0)
+                gestures.Add(new GestureSample(GestureType.Tap, gameTime.TotalGameTime, position, Vector2.Zero, Vector2.Zero, Vector2.Zero));
+            if (!TouchPanel.EnableMouseTouchPoint || !(down || wasDown))
+                return new TouchCollection();
+            TouchLocationState state = !down ? TouchLocationState.Released : wasDown ? TouchLocationState.Moved : TouchLocationState.Pressed;
+            return new TouchCollection(new[] { new TouchLocation(0, state, position) });
         }
 
         public override void Draw(GameTime gameTime)
