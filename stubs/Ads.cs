@@ -1,5 +1,5 @@
-// Stand-in for the ad network SDK's interstitial ad: loading is immediate, nothing is displayed, and it
-// records how often it was shown; a user closes it through Close().
+// Stand-in for the ad network SDK's interstitial ad: loading is immediate and it records how often it was
+// shown. Nothing is displayed, so a shown ad is closed at once, as a user closes it.
 using System;
 
 namespace Ads
@@ -41,6 +41,7 @@ namespace Ads
             IsLoaded = false;
             IsShowing = true;
             Shows++;
+            Close();
         }
 
         public void Close()

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Tests
 {
+    [Collection("Game")]
     public class AccountStoreTests
     {
         /// <summary>
@@ -129,19 +130,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AdShowsOnlyWhenLoadedAndIsActiveUntilClosed()
+        public void EachAdShownLoadsTheNext()
         {
             AdMobInterstitial.Initialize(null, "unit");
-            Assert.False(AdMobInterstitial.IsActive);
             AdMobInterstitial.ShowAd();
-            Assert.True(AdMobInterstitial.IsActive);
-            AdMobInterstitial.ShowAd();
-            Assert.Equal(1, AdMobInterstitial.Interstitial.Shows);
-
-            AdMobInterstitial.Interstitial.Close();
-            Assert.False(AdMobInterstitial.IsActive);
             AdMobInterstitial.ShowAd();
             Assert.Equal(2, AdMobInterstitial.Interstitial.Shows);
+            Assert.False(AdMobInterstitial.IsActive);
         }
     }
 }

@@ -5,8 +5,15 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Egypt;
+using Microsoft.Xna.Framework.Input.Touch;
 using RENNONEX.Core.Logic;
 using RENNONEX.Core.Widgets;
+using RENNONEX.Menu;
+using RENNONEX.Objects;
+using RENNONEX.UI;
+using Wizard.GameScreens;
+using Wizard.Reels;
 using Xunit;
 
 namespace Tests
@@ -80,8 +87,8 @@ namespace Tests
         /// <summary>The widgets the game's manager holds, of a type.</summary>
         public static T Widget<T>(Game game)
         {
-            WidgetManager manager = game.Components.OfType<WidgetManager>().Single();
-            return manager.Snapshot().OfType<T>().FirstOrDefault();
+            WidgetManager manager = game.Components.OfType<WidgetManager>().SingleOrDefault();
+            return manager == null ? default(T) : manager.Snapshot().OfType<T>().FirstOrDefault();
         }
 
         /// <summary>A private field of the first commit's classes.</summary>
@@ -99,6 +106,53 @@ namespace Tests
             probe.Stop();
             PlayerAccount.Instance.ServerUrl = "http://127.0.0.1:" + port + "/";
             return new GameServer.Server(port);
+        }
+    }
+
+    /// <summary>
+    /// The game as GameActivity builds it, with the game server stand-in; its first step waits
+    /// until loading is over, the loading screen is gone and the game screen is shown.
+    /// </summary>
+    internal class PlayedGame
+    {
+        public readonly SlotmachineGame Game = new SlotmachineGame();
+        public readonly GameDriver Driver;
+        public GameScreen Screen;
+        public Player Player;
+        public SlotGameBar3 Bar;
+        public Slotmachine Machine;
+        private readonly GameServer.Server server = GameDriver.StartServer();
+
+        public PlayedGame()
+        {
+            Driver = new GameDriver(Game).Then(() =>
+            {
+                Screen = GameDriver.Widget<GameScreen>(Game);
+                if (GameDriver.Widget<LoadingScreen>(Game) != null || Screen.State != WidgetState.Active)
+                    return false;
+                Player = GameDriver.Field<Player>(Screen, "player");
+                Bar = GameDriver.Field<SlotGameBar3>(Screen, "playerUI");
+                Machine = GameDriver.Field<Slotmachine>(Screen, "slotMachine");
+                return true;
+            });
+        }
+
+        public GameState State
+        {
+            get { return GameDriver.Field<GameState>(Screen, "gameState"); }
+        }
+
+        /// <summary>A tap on a button of the bar, as the widget manager hands it on.</summary>
+        public void Tap(SlotGameBarButton button)
+        {
+            Vector2 at = SlotGameBar3.ButtonRect(button).Center.ToVector2();
+            Bar.HandleInput(new TouchCollection(), new List<GestureSample> { new GestureSample(GestureType.Tap, TimeSpan.Zero, at, Vector2.Zero, Vector2.Zero, Vector2.Zero) });
+        }
+
+        public void Run()
+        {
+            using (server)
+                Driver.Run();
         }
     }
 }
