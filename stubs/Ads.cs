@@ -1,6 +1,8 @@
 // Stand-in for the ad network SDK's interstitial ad: loading is immediate and it records how often it was
-// shown. Nothing is displayed, so a shown ad is closed at once, as a user closes it.
+// shown. Nothing is displayed, so a shown ad is closed at once, as a user closes it. As on the device, the
+// ad covers the activity it was made for: that activity pauses while it shows and resumes when it closes.
 using System;
+using Android.App;
 
 namespace Ads
 {
@@ -9,8 +11,11 @@ namespace Ads
     /// </summary>
     public class InterstitialAd
     {
-        public InterstitialAd(string adUnitId)
+        private readonly Activity activity;
+
+        public InterstitialAd(Activity activity, string adUnitId)
         {
+            this.activity = activity;
             AdUnitId = adUnitId;
         }
 
@@ -41,6 +46,7 @@ namespace Ads
             IsLoaded = false;
             IsShowing = true;
             Shows++;
+            activity?.PerformPause();
             Close();
         }
 
@@ -48,6 +54,7 @@ namespace Ads
         {
             if (IsShowing)
             {
+                activity?.PerformResume();
                 IsShowing = false;
                 AdClosed?.Invoke(this, EventArgs.Empty);
             }

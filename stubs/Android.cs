@@ -23,6 +23,10 @@ namespace Android.App
         {
         }
 
+        protected virtual void OnPause()
+        {
+        }
+
         protected virtual void OnDestroy()
         {
         }
@@ -47,6 +51,11 @@ namespace Android.App
         public void PerformResume()
         {
             OnResume();
+        }
+
+        public void PerformPause()
+        {
+            OnPause();
         }
 
         public void PerformDestroy()

@@ -24,6 +24,7 @@ namespace Tests
         [Fact]
         public void ActivityLoadsThenShowsTheGameScreenWithTheBarAndAnAd()
         {
+            GameDriver.ReadyMonoGame();
             using (GameServer.Server server = GameDriver.StartServer())
             {
                 PlayerAccount.Instance.Trial = true;

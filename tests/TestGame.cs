@@ -5,6 +5,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Egypt;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENNONEX.Core.Logic;
@@ -31,6 +33,7 @@ namespace Tests
     {
         public TestGame()
         {
+            GameDriver.ReadyMonoGame();
             GraphicsDeviceManager graphics = new GraphicsDeviceManager(this);
             ((IGraphicsDeviceManager)graphics).CreateDevice();
         }
@@ -84,6 +87,19 @@ namespace Tests
             Assert.Empty(steps);
         }
 
+        /// <summary>
+        /// Readies MonoGame for another game in this process: this test's thread becomes its UI
+        /// thread (MonoGame takes the first game's, and xunit may run a test on another), the GL
+        /// contexts of the games before, whose windows are gone, are dropped (deleting them
+        /// crashes), and the sound system that the game before shut down starts again.
+        /// </summary>
+        public static void ReadyMonoGame()
+        {
+            typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetField("_mainThreadId", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Environment.CurrentManagedThreadId);
+            ((List<IntPtr>)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+            typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController").GetMethod("EnsureInitialized").Invoke(null, null);
+        }
+
         /// <summary>The widgets the game's manager holds, of a type.</summary>
         public static T Widget<T>(Game game)
         {
@@ -125,6 +141,7 @@ namespace Tests
 
         public PlayedGame()
         {
+            GameDriver.ReadyMonoGame();
             Driver = new GameDriver(Game).Then(() =>
             {
                 Screen = GameDriver.Widget<GameScreen>(Game);

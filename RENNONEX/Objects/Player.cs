@@ -149,6 +149,8 @@ namespace RENNONEX.Objects
             {
                 booking = false;
                 Logic.FitBet();
+                // The account holds the booked balance, which the game then sends to the server.
+                Logic.SyncToAccount();
             }
             Show();
         }

@@ -354,7 +354,8 @@ namespace Wizard.GameScreens
                                     ExitGame();
                                 }
                             }
-                            else
+                            // Only where the settings button may open it: not during a game.
+                            else if (btnSettings.Enabled)
                             {
                                 ShowMenu();
                             }
@@ -413,9 +414,10 @@ namespace Wizard.GameScreens
                         StartButtonClick();
                     }
                     // Out of credits means no pending win and a balance of zero or below the
-                    // minimum bet. Auto-play is stopped here on every frame this holds, even
+                    // minimum bet, with no game that auto-play has just started on the last
+                    // credits. Auto-play is stopped here on every frame this holds, even
                     // outside Normal state.
-                    if (!GameStateIs(GameState.RefillStarted) && player.Logic.PunkteGewinn == 0 &&
+                    if (!this.gameStarted && !GameStateIs(GameState.RefillStarted) && player.Logic.PunkteGewinn == 0 &&
                         (player.Logic.PunkteKonto == 0 || player.Logic.PunkteKonto < player.Logic.minBet))
                     {
                         // auto stop
@@ -426,7 +428,7 @@ namespace Wizard.GameScreens
                     // Same test as above, but a refill only starts from Normal state. The "Refill"
                     // timer delays the top-up by half a second; the RefillStarted branch below
                     // pays it once the timer fires.
-                    if (!GameStateIs(GameState.RefillStarted) && player.Logic.PunkteGewinn == 0 &&
+                    if (!this.gameStarted && !GameStateIs(GameState.RefillStarted) && player.Logic.PunkteGewinn == 0 &&
                         (player.Logic.PunkteKonto == 0 || player.Logic.PunkteKonto < player.Logic.minBet))
                     {
                         if (gameState == GameState.Normal)

@@ -813,11 +813,11 @@ namespace Wizard.Reels
 					}
 				}
 
-				if (Feature && Player.Logic.FreispieleGespielt > 1)
+				if (Feature && Player.Logic.FreispieleGespielt > 0)
 				{
 					// Wilds shift by the map taken before the new draw, and this happens only
-					// after the first free game. The same condition picks the wild flag passed to
-					// the reels in StartSlotsSpinning through shiftmap.
+					// after the first free game (the count goes up below), so every respin pays
+					// the walk that the reels show (StartSlotsSpinning, through shiftmap).
 					newStopValues.ShiftWildsByMap(shiftmap);
 					payLines.CalculateWinning(newStopValues);
 				}

@@ -21,7 +21,7 @@ namespace RENNONEX.Core.AdNetworks.AdMob
 
         public static void Initialize(Activity activity, string adUnitId)
         {
-            Interstitial = new InterstitialAd(adUnitId);
+            Interstitial = new InterstitialAd(activity, adUnitId);
             Interstitial.AdClosed += Interstitial_AdClosed;
             Interstitial.LoadAd();
         }
