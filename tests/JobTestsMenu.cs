@@ -68,17 +68,9 @@ namespace Tests
             {
                 PlayerAccount.Instance.TotalBet = 1000000;
                 g.Player.UpdatePunkteKonto(1000);
-                Board(g, board);
+                g.Board(board);
             });
             return g;
-        }
-
-        private static void Board(PlayedGame g, string board)
-        {
-            List<int>[] strips = GameDriver.Field<List<int>[]>(g.Machine.PARSheet, "vReels");
-            string[] reels = board.Split(' ');
-            for (int i = 0; i < 5; i++)
-                strips[i] = (reels[i] + "c").Select(c => Convert.ToInt32(c.ToString(), 16)).ToList();
         }
 
         private static void Tap(Widget widget, Point at)
@@ -173,7 +165,7 @@ namespace Tests
             {
                 Assert.Equal(4321, g.Player.Logic.PunkteKonto);
                 PlayerAccount.Instance.TotalBet = 1000000;
-                Board(g, "345 678 9ab 345 678");
+                g.Board("345 678 9ab 345 678");
                 g.Tap(SlotGameBarButton.Start);
             }).Then(() => g.Machine.SlotState == SlotMachineState.Ready && !GameDriver.Field<bool>(g.Screen, "gameStarted")).Then(() =>
             {
@@ -243,7 +235,7 @@ namespace Tests
             {
                 g.Driver.Then(() =>
                 {
-                    Board(g, "726 724 725 89a bc3");
+                    g.Board("726 724 725 89a bc3");
                     g.Tap(SlotGameBarButton.Start);
                     balance = g.Player.Logic.PunkteKonto;
                 }).Then(() => g.State == GameState.Choose && g.Machine.SlotState == SlotMachineState.Ready);

@@ -37,18 +37,10 @@ namespace Tests
             g.Driver.Then(() =>
             {
                 PlayerAccount.Instance.TotalBet = 1000000;
-                Board(g, board);
+                g.Board(board);
                 return g.State == GameState.Normal && g.Player.CollectingDone;
             }).Then(() => g.Player.UpdatePunkteKonto(1000));
             return g;
-        }
-
-        private static void Board(PlayedGame g, string board)
-        {
-            List<int>[] strips = GameDriver.Field<List<int>[]>(g.Machine.PARSheet, "vReels");
-            string[] reels = board.Split(' ');
-            for (int i = 0; i < 5; i++)
-                strips[i] = (reels[i] + "c").Select(c => Convert.ToInt32(c.ToString(), 16)).ToList();
         }
 
         private static string Text(string key, params object[] values) => string.Format(MultiLanguageSupport.GetLocalizedString(key), values);
@@ -92,7 +84,7 @@ namespace Tests
                 Assert.Superset(new HashSet<string> { "s:reelstart", "m:reelrun", "s:reelstop", "s:reelstop1", "s:reelstop4" }, heard);
                 Assert.True(g.Bar.ButtonIsEnabled(SlotGameBarButton.Start));
                 Assert.Equal(Text("status_gameover"), g.Bar.StatusText);
-                Board(g, TwoLines);
+                g.Board(TwoLines);
                 g.Tap(SlotGameBarButton.Start);
             }).Then(() =>
             {

@@ -159,6 +159,18 @@ namespace Tests
             get { return GameDriver.Field<GameState>(Screen, "gameState"); }
         }
 
+        /// <summary>
+        /// Fixes the boards: each reel's strip is its symbols (hex digits, a reel a word) and a
+        /// Nine, so PARS draws the given three.
+        /// </summary>
+        public void Board(string board)
+        {
+            List<int>[] strips = GameDriver.Field<List<int>[]>(Machine.PARSheet, "vReels");
+            string[] reels = board.Split(' ');
+            for (int i = 0; i < 5; i++)
+                strips[i] = (reels[i] + "c").Select(c => Convert.ToInt32(c.ToString(), 16)).ToList();
+        }
+
         /// <summary>A tap on a button of the bar, as the widget manager hands it on.</summary>
         public void Tap(SlotGameBarButton button)
         {
