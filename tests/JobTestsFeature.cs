@@ -145,8 +145,14 @@ namespace Tests
                 Assert.Equal(SlotSymbol.Ten, g.Machine.StopValues.GetValues(3, 1));
                 Assert.Equal(1, GameDriver.Field<int>(g.Bar, "played"));
                 Assert.Equal("Bonus Game pays = 20 Credits", GameDriver.Field<string>(g.Bar, "gamePays"));
-            }).Then(() => GameDriver.Field<int>(g.Bar, "played") == dialog.FreeGames)
-            .Then(() => g.State == GameState.FeatureEnd && g.Bar.StatusText == "Feature completed!")
+            });
+            // A step a free game: twelve of them take longer than a step may.
+            for (int n = 2; n <= 12; n++)
+            {
+                int game = n;
+                g.Driver.Then(() => GameDriver.Field<int>(g.Bar, "played") >= Math.Min(game, dialog.FreeGames));
+            }
+            g.Driver.Then(() => g.State == GameState.FeatureEnd && g.Bar.StatusText == "Feature completed!")
             .Then(() => Assert.Equal(g.Player.Logic.PunkteGewinn, dialog.FeatureGewinn))
             .Then(() => g.State == GameState.Normal && g.Player.CollectingDone && g.Player.Logic.PunkteGewinn == 0)
             .Then(() => Assert.Equal(990 + dialog.FeatureGewinn, g.Player.Logic.PunkteKonto));
