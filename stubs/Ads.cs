@@ -1,6 +1,7 @@
 // Stand-in for the ad network SDK's interstitial ad: loading is immediate and it records how often it was
-// shown. Nothing is displayed, so a shown ad is closed at once, as a user closes it. As on the device, the
-// ad covers the activity it was made for: that activity pauses while it shows and resumes when it closes.
+// shown. Nothing is displayed but a console line, so a shown ad is closed at once, as a user closes it. As
+// on the device, the ad covers the activity it was made for: that activity pauses while it shows and
+// resumes when it closes.
 using System;
 using Android.App;
 
@@ -46,6 +47,7 @@ namespace Ads
             IsLoaded = false;
             IsShowing = true;
             Shows++;
+            Console.WriteLine("Interstitial ad " + AdUnitId + " shown (" + Shows + ") and closed");
             activity?.PerformPause();
             Close();
         }

@@ -38,7 +38,7 @@ namespace Android.App
         /// <summary>
         /// Keeps the view given; the desktop has no view hierarchy to put it in.
         /// </summary>
-        public void SetContentView(View view)
+        public virtual void SetContentView(View view)
         {
             contentView = view;
         }

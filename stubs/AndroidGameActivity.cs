@@ -9,6 +9,20 @@ namespace Microsoft.Xna.Framework
     /// </summary>
     public class AndroidGameActivity : Android.App.Activity
     {
+        private static bool settingActive;
+
+        /// <summary>
+        /// The game's view is its window here: when the window loses or gets the focus, as when the
+        /// user leaves or returns to the app, the activity pauses or resumes.
+        /// </summary>
+        public override void SetContentView(Android.Views.View view)
+        {
+            base.SetContentView(view);
+            Game game = RunningGame();
+            game.Deactivated += (sender, e) => { if (!settingActive) PerformPause(); };
+            game.Activated += (sender, e) => { if (!settingActive) PerformResume(); };
+        }
+
         protected override void OnPause()
         {
             SetGameActive(false);
@@ -27,13 +41,20 @@ namespace Microsoft.Xna.Framework
         /// </summary>
         private static void SetGameActive(bool active)
         {
-            Game game = (Game)typeof(Game).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            Game game = RunningGame();
             if (game == null)
             {
                 return;
             }
             object platform = typeof(Game).GetField("Platform", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+            settingActive = true;
             platform.GetType().GetProperty("IsActive").SetValue(platform, active);
+            settingActive = false;
+        }
+
+        private static Game RunningGame()
+        {
+            return (Game)typeof(Game).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
         }
     }
 }
