@@ -1,5 +1,8 @@
 // Stand-in for MonoGame's Android activity (MonoGame.Framework.Android), which DesktopGL does not have.
+using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using Microsoft.Xna.Framework.Input;
 
 namespace Microsoft.Xna.Framework
 {
@@ -21,6 +24,7 @@ namespace Microsoft.Xna.Framework
             Game game = RunningGame();
             game.Deactivated += (sender, e) => { if (!settingActive) PerformPause(); };
             game.Activated += (sender, e) => { if (!settingActive) PerformResume(); };
+            game.Components.Add(new BackKey(game));
         }
 
         protected override void OnPause()
@@ -55,6 +59,47 @@ namespace Microsoft.Xna.Framework
         private static Game RunningGame()
         {
             return (Game)typeof(Game).GetProperty("Instance", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+        }
+
+        /// <summary>
+        /// Android's back key, which MonoGame's activity gives as the game pad's Back button pressed
+        /// for the one read that follows: here the keyboard's Esc key. Updated before the game, each
+        /// press of Esc presses Back on SDL's virtual game pad for the next update alone; holding Esc
+        /// (and its key repeat) presses nothing more.
+        /// </summary>
+        private class BackKey : GameComponent
+        {
+            [DllImport("libSDL2-2.0.so.0")]
+            private static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
+            [DllImport("libSDL2-2.0.so.0")]
+            private static extern IntPtr SDL_JoystickOpen(int index);
+            [DllImport("libSDL2-2.0.so.0")]
+            private static extern int SDL_JoystickSetVirtualButton(IntPtr pad, int button, byte value);
+            [DllImport("libSDL2-2.0.so.0")]
+            private static extern void SDL_JoystickUpdate();
+
+            // A game controller (type 1) of the standard layout, whose button 4 is Back.
+            private readonly IntPtr pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
+            private bool escDown, pressed;
+
+            public BackKey(Game game)
+                : base(game)
+            {
+                UpdateOrder = int.MinValue;
+                game.Window.KeyDown += (sender, e) =>
+                {
+                    pressed |= e.Key == Keys.Escape && !escDown;
+                    escDown |= e.Key == Keys.Escape;
+                };
+                game.Window.KeyUp += (sender, e) => escDown &= e.Key != Keys.Escape;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                SDL_JoystickSetVirtualButton(pad, 4, (byte)(pressed ? 1 : 0));
+                SDL_JoystickUpdate();
+                pressed = false;
+            }
         }
     }
 }

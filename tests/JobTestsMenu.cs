@@ -6,7 +6,6 @@ using Android.App;
 using Android.Content;
 using Egypt;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Input.Touch;
 using RENNONEX.Core.AdNetworks.AdMob;
 using RENNONEX.Core.Localization;
@@ -28,13 +27,10 @@ namespace Tests
     [Collection("Game")]
     public class JobTestsMenu
     {
-        // SDL's virtual game pad, which MonoGame's GamePad reads as a pad: its button 4 is Back.
+        // SDL's event queue, where the window's keys arrive.
         [DllImport("libSDL2-2.0.so.0")]
-        private static extern int SDL_JoystickAttachVirtual(int type, int axes, int buttons, int hats);
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern IntPtr SDL_JoystickOpen(int index);
-        [DllImport("libSDL2-2.0.so.0")]
-        private static extern int SDL_JoystickSetVirtualButton(IntPtr pad, int button, byte value);
+        private static extern int SDL_PushEvent(int[] sdlEvent);
+        private const int KeyDown = 0x300, KeyUp = 0x301;
 
         /// <summary>The activity the store and the ads are made for, handing purchase results to the store.</summary>
         private class HostActivity : AndroidGameActivity
@@ -48,7 +44,6 @@ namespace Tests
         }
 
         private readonly HostActivity host = new HostActivity();
-        private IntPtr pad;
 
         private void StartStore()
         {
@@ -64,6 +59,8 @@ namespace Tests
             if (store)
                 StartStore();
             PlayedGame g = new PlayedGame();
+            // The game's view, as GameActivity sets it before the game runs.
+            host.SetContentView(null);
             g.Driver.Then(() =>
             {
                 PlayerAccount.Instance.TotalBet = 1000000;
@@ -112,16 +109,17 @@ namespace Tests
             return saved;
         }
 
-        /// <summary>Attaches the pad; one frame per update, so a press lasts one frame as the device's back key.</summary>
-        private void AttachPad(PlayedGame g)
+        /// <summary>The Esc key, Android's back key on the desktop, as SDL's keyboard event: type, time, window, state, then its scancode and key code.</summary>
+        private static bool Esc(int type)
         {
-            g.Game.IsFixedTimeStep = false;
-            g.Driver.Then(() => pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0))).Then(() => GamePad.GetState(PlayerIndex.One).IsConnected);
+            return SDL_PushEvent(new[] { type, 0, 0, 0, 41, 27, 0, 0, 0, 0, 0, 0, 0, 0 }) == 1;
         }
 
-        private void Back(PlayedGame g)
+        /// <summary>Presses Esc and holds it half a second, when the key repeats: one press of Back.</summary>
+        private static void Back(PlayedGame g)
         {
-            g.Driver.Then(() => SDL_JoystickSetVirtualButton(pad, 4, 1) == 0).Then(() => SDL_JoystickSetVirtualButton(pad, 4, 0) == 0);
+            DateTime down = DateTime.Now;
+            g.Driver.Then(() => { down = DateTime.Now; return Esc(KeyDown); }).Then(() => DateTime.Now - down > TimeSpan.FromSeconds(0.5) && Esc(KeyDown)).Then(() => Esc(KeyUp));
         }
 
         [Fact]
@@ -182,7 +180,6 @@ namespace Tests
             PlayedGame g = Game(false);
             PlayerAccount.Instance.ServerUrl = "http://127.0.0.1:1/";
             int shows = 0;
-            AttachPad(g);
             g.Driver.Then(() =>
             {
                 Assert.Equal((GameState.Normal, 0), (g.State, AdMobInterstitial.Interstitial.Shows));
@@ -200,8 +197,7 @@ namespace Tests
                 Assert.Equal("FREE VERSION\nAn Internet connection\nis required!", MultiLanguageSupport.GetLocalizedString("menu_offline"));
                 g.Tap(SlotGameBarButton.Start);
                 Assert.Equal(1000, g.Player.Logic.PunkteKonto);
-            });
-            Back(g);
+            }).Then(() => Esc(KeyDown));
             g.Run();
             Assert.Equal(GameState.Exiting, g.State);
             StoreManager.UnInitialize();
@@ -215,7 +211,6 @@ namespace Tests
             PlayedGame g = Game(false);
             Widget2 payTable = null;
             int balance = 0;
-            AttachPad(g);
             Back(g);
             g.Driver.Then(() => MenuOpen(g));
             Back(g);
