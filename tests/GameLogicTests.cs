@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -176,6 +177,16 @@ namespace Tests
                         for (int row = 0; row < 3; row++)
                             Assert.Equal((S)strips[reel][board.ReelIndex[reel] + row], board.GetValues(reel, row));
                 }
+            }
+            // A feature strip shorter than the base strip: the start is drawn within it.
+            List<int>[] featureStrips = GameDriver.Field<List<int>[]>(pars, "vReelsFeature");
+            for (int reel = 0; reel < 5; reel++)
+                featureStrips[reel] = new List<int> { 10, 11, 12, 10 };
+            for (int draw = 0; draw < 50; draw++)
+            {
+                board.Generate(pars, true);
+                Assert.Equal(0, board.ReelIndex[4]);
+                Assert.Equal(new[] { 10, 11, 12 }, new[] { 0, 1, 2 }.Select(row => (int)board.GetValues(4, row)));
             }
         }
 

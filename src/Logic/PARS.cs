@@ -182,7 +182,7 @@ namespace Wizard.Logic
 		{
 			int rand = 0;
 			
-			rand = CasinoRNG.GetNumber(0, vReels[line].Count - 3);
+			rand = CasinoRNG.GetNumber(0, (feature ? vReelsFeature[line] : vReels[line]).Count - 3);
 
 			reelIndex = rand;
 
