@@ -83,11 +83,14 @@ namespace Wizard.Objects
                     // A single run ends when the index wraps, i.e. becomes smaller than the
                     // previous frame.
                     Enabled = (prevAnimationIndex <= animationIndex);
-                    if (!Enabled) { animationIndex = AnimationFrameCount; UpdateAnimation(gameTime, animationIndex); }
+                    if (!Enabled) { animationIndex = prevAnimationIndex = AnimationFrameCount - 1; UpdateAnimation(gameTime, animationIndex); }
                 }
 
                 if (stoppingAt)
+                {
                     Enabled = (animationIndex != stopAtIndex);
+                    if (!Enabled) animationIndex = stopAtIndex;
+                }
 
                 if (prevAnimationIndex != animationIndex)
                     UpdateAnimation(gameTime, animationIndex);

@@ -46,8 +46,6 @@ namespace Wizard.Core.Particles
 			state = 0;
 			enabled = true;
 			delta = TimeSpan.Zero;
-			// Start always resets Speed to 4, overriding whatever value was assigned before it.
-			Speed = 4;
 			rot = 0f;
 		}
 		
