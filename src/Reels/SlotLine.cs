@@ -504,7 +504,7 @@ namespace Wizard.Reels
                     /* Crtanje dijela oversize simbola koji nazire s prvog reela */
                     if(SlotInfo.IsOversizeSymbol((SlotSymbol)(slots[7])))
                     {
-                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, position, slotMachine.sheetSymbols.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.ReelCount) + shake, slotMachine.sheetSymbols.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                         spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.ReelCount) - new Vector2(14, 60) + shake, slotMachine.sheetSymbols.SourceRectangle( slots[7]), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                     }
 
@@ -767,8 +767,8 @@ namespace Wizard.Reels
             int[] slot = virtualReel.GetSlots;
 
             slot[virtualReel.SlotCount - 5] = (int)matrix.GetValues(this.LineIndex, 0);
-            slot[virtualReel.SlotCount - 4] = (int)matrix.GetValues(this.LineIndex, 0);
-            slot[virtualReel.SlotCount - 3] = (int)matrix.GetValues(this.LineIndex, 0);
+            slot[virtualReel.SlotCount - 4] = (int)matrix.GetValues(this.LineIndex, 1);
+            slot[virtualReel.SlotCount - 3] = (int)matrix.GetValues(this.LineIndex, 2);
             slot[virtualReel.SlotCount - 2] = (int)matrix.GetValues(this.LineIndex, 0);
 
             virtualReel.SetSlots(slot);

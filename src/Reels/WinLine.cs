@@ -260,9 +260,9 @@ namespace Wizard.Reels
                     // Once looping with looping disabled, the current line stays shown.
                     if (loop && noLooping) return;
 
-                    // lineIndex was already advanced, so the line shown last is at lineIndex - 1.
-                    if (lineIndex - 1 >= 0)
-                        drawList[lineIndex - 1].Stop();
+                    // The line shown until now is at lineIndex; it stops before the next one starts.
+                    if (lineIndex >= 0)
+                        drawList[lineIndex].Stop();
 
                     lineIndex++;
 
@@ -412,7 +412,7 @@ namespace Wizard.Reels
             Timers.StartTimer(timerFinished, TimeSpan.FromMilliseconds(duration + 600));
 
             payLines.CalcTotalWin();
-            winSound.PlayWinSound(duration, duration >= 3000f || payLines.MaxWinCount > 4, payLines.MaxWinCount > 4, payLines.ScatterWin, feature, payLines.WinAlert);
+            winSound.PlayWinSound(duration, duration >= 3000f || payLines.WinAlert || payLines.MaxWinCount > 4, payLines.MaxWinCount > 4, payLines.ScatterWin, feature, payLines.WinAlert);
         }
 
         public void StopAnimation()
