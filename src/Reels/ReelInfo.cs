@@ -9,20 +9,20 @@ namespace Wizard.Reels
     public class ReelInfo
     {
         /// <summary>
-        /// Width and Height are unscaled symbol pixels; ReelCount is the number of visible symbol
+        /// Width and Height are unscaled symbol pixels; RowCount is the number of visible symbol
         /// rows on a reel.
         /// </summary>
         public static int
             Width = 222,
             Height = 188,
-            ReelCount = 3;
+            RowCount = 3;
 
         // MirrorHeight is the rows of the board; ReelStartOffset the frames between reel starts.
         public static int MirrorHeight = 3, ReelStartOffset = 2;
 
         public static Vector2 ReelOffset = new Vector2(0, 0);
 
-        public static float Scale = (float)(1.0f);
+        public static float Scale = 1.0f;
 
         public static int ScaledWidth
         {

@@ -24,9 +24,9 @@ namespace Wizard.Reels
     {
         private Slotmachine slotMachine;
         private int[] slots;
-        private int[] stops = new int[ReelInfo.ReelCount];
-        private bool[] animated = new bool[ReelInfo.ReelCount];
-        private bool[] light = new bool[ReelInfo.ReelCount];
+        private int[] stops = new int[ReelInfo.RowCount];
+        private bool[] animated = new bool[ReelInfo.RowCount];
+        private bool[] light = new bool[ReelInfo.RowCount];
         private bool spinningFlag = false;
         private bool stopFlag = false;
         private bool breakFlag = false;
@@ -131,17 +131,17 @@ namespace Wizard.Reels
             wildMoveAnimation.Visible = false;
             wildMoveAnimation.OnFinished += new EventHandler(WildMoveAnimation_OnFinished);
 
-            for(int a = 0; a < ReelInfo.ReelCount; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
                 light[a] = true;
 
             // Each later reel gets a longer strip, so it scrolls further and lands after the reels
-            // to its left. Reel 0 has 4*ReelCount slots, and each step in lineIndex adds
-            // ReelCount+3 more.
-            this.slots = new int[4 * ReelInfo.ReelCount + (lineIndex * (ReelInfo.ReelCount + 3))];
+            // to its left. Reel 0 has 4*RowCount slots, and each step in lineIndex adds
+            // RowCount+3 more.
+            this.slots = new int[4 * ReelInfo.RowCount + (lineIndex * (ReelInfo.RowCount + 3))];
 
             // The virtual reel is sized with the same formula as slots. The two lengths must stay
             // equal, since indices near SlotCount are used directly on slots.
-            virtualReel = new VirtualReel((4 * ReelInfo.ReelCount + (lineIndex * (ReelInfo.ReelCount + 3))), slotMachine, teaserAnimation);
+            virtualReel = new VirtualReel((4 * ReelInfo.RowCount + (lineIndex * (ReelInfo.RowCount + 3))), slotMachine, teaserAnimation);
         }
 
         /// <summary>
@@ -174,11 +174,9 @@ namespace Wizard.Reels
         /// </summary>
         void transformAnimation_OnTransform(object sender, EventArgs e)
         {
-            for(int a = 0; a < 3; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
             {
-                // This compares against the raw value 1, the same wild value that HasWild and
-                // IsTransformed check.
-                if(this.stops[a] != 1) /* 1 - Wild */
+                if(this.stops[a] != (int)SlotSymbol.Wizard)
                 {
                     this.SwitchSymbol(a, SlotSymbol.Wizard);
                 }
@@ -238,9 +236,9 @@ namespace Wizard.Reels
             if(!HasWild)
                     return;
 
-            bool[] positions = new bool[3];
+            bool[] positions = new bool[ReelInfo.RowCount];
 
-            for(int a = 0; a < 3; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
             {
                 if(Symbol(a) != SlotSymbol.Wizard)
                 {
@@ -392,9 +390,9 @@ namespace Wizard.Reels
                     if(virtualReel.SpinPosition < 0)
                     {
                         // Scrolling past the top wraps to the end of the strip, minus the
-                        // overshoot. For example, -30 becomes (SlotCount - ReelCount) * Height -
+                        // overshoot. For example, -30 becomes (SlotCount - RowCount) * Height -
                         // 30.
-                        virtualReel.SpinPosition = (virtualReel.SlotCount - ReelInfo.ReelCount) * ReelInfo.Height - Math.Abs(virtualReel.SpinPosition);
+                        virtualReel.SpinPosition = (virtualReel.SlotCount - ReelInfo.RowCount) * ReelInfo.Height - Math.Abs(virtualReel.SpinPosition);
                     }
                 }
             }
@@ -404,17 +402,11 @@ namespace Wizard.Reels
 
         public override void Draw(SpriteBatch spriteBatch)
         {
-            Rectangle srcRect = new Rectangle(
-                0,
-                virtualReel.SpinPosition,
-                ReelInfo.Width,
-                ReelInfo.Height * ReelInfo.ReelCount);
-
             Rectangle destRect = new Rectangle(
                 (int)Position.X,
                 (int)Position.Y,
                 ReelInfo.Width,
-                ReelInfo.Height * ReelInfo.ReelCount);
+                ReelInfo.Height * ReelInfo.RowCount);
 
             // While moving, the strip is drawn straight from the virtual reel in two passes: the
             // false pass, then the true pass.
@@ -427,7 +419,7 @@ namespace Wizard.Reels
             {
                 /* Provjera da se neki od slotova animira, osim kod stop-a gdje mora uvijek crtati sve slotove sa stop simbolima */
                 bool skip = false;
-                for(int a = 0; a < ReelInfo.ReelCount; a++)
+                for(int a = 0; a < ReelInfo.RowCount; a++)
                 {
                     if(animated[a])
                     {
@@ -437,7 +429,7 @@ namespace Wizard.Reels
                 }
 
                 // Only the three visible rows are drawn as stop symbols.
-                int maxSlots = 3;
+                int maxSlots = ReelInfo.RowCount;
 
                 /* Crtanje pojedinog slota ukoliko se reel ne vrti, a sveukupno crtanje samo prvih 3 slotova */
                 if(!skip || (virtualReel.SpinPosition == stopValue && !breakFlag))
@@ -450,21 +442,19 @@ namespace Wizard.Reels
                         // second loop, so they lie over their neighbours rather than under them.
                         if(!animated[a] && !SlotInfo.IsOversizeSymbol((SlotSymbol)(stops[a])))
                         {
-                            SlotSymbol symbol = (SlotSymbol)(stops[a]);
-
-                            SpriteSheet texture = slotMachine.sheetSymbols;
-                            Rectangle rect = texture.SourceRectangle(stops[a]);
+                            SpriteSheet sheet = slotMachine.sheetSymbols;
+                            Rectangle rect = sheet.SourceRectangle(stops[a]);
 
                             if(slotMachine.Shaking)
                             {
                                 // While shaking, a Blank cell is drawn first so the shifted symbol
                                 // does not reveal the frame behind it.
-                                spriteBatch.Draw(texture.Texture, (slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos), texture.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
-                                spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                spriteBatch.Draw(sheet.Texture, pos + slotMachine.ShakingValue, sheet.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                spriteBatch.Draw(sheet.Texture, pos + slotMachine.ShakingValue, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                             }
                             else
                             {
-                                spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                spriteBatch.Draw(sheet.Texture, pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                             }
                         }
 
@@ -476,10 +466,8 @@ namespace Wizard.Reels
                     {
                         if(!animated[a] && SlotInfo.IsOversizeSymbol((SlotSymbol)(stops[a])))
                         {
-                            SlotSymbol symbol = (SlotSymbol)(stops[a]);
-
-                            SpriteSheet texture = slotMachine.sheetSymbols;
-                            Rectangle rect = texture.SourceRectangle(stops[a]);
+                            SpriteSheet sheet = slotMachine.sheetSymbols;
+                            Rectangle rect = sheet.SourceRectangle(stops[a]);
 
                             // Oversize artwork is larger than a cell, so it is drawn shifted up
                             // and left by (14, 60) to stay centred on its row.
@@ -487,8 +475,8 @@ namespace Wizard.Reels
 
                             // A Blank cell is drawn at the unshifted row position, covering the
                             // cell before the oversize art goes on top.
-                            spriteBatch.Draw(texture.Texture, (slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos), texture.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
-                            spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? anchor + slotMachine.ShakingValue : anchor, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                            spriteBatch.Draw(sheet.Texture, (slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos), sheet.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                            spriteBatch.Draw(sheet.Texture, slotMachine.Shaking ? anchor + slotMachine.ShakingValue : anchor, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                             if(SlotInfo.IsScatter((SlotSymbol)(stops[a])))
                             {
                                 if(teaserAnimation.Enabled)
@@ -504,8 +492,8 @@ namespace Wizard.Reels
                     /* Crtanje dijela oversize simbola koji nazire s prvog reela */
                     if(SlotInfo.IsOversizeSymbol((SlotSymbol)(slots[7])))
                     {
-                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.ReelCount) + shake, slotMachine.sheetSymbols.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
-                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.ReelCount) - new Vector2(14, 60) + shake, slotMachine.sheetSymbols.SourceRectangle( slots[7]), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.RowCount) + shake, slotMachine.sheetSymbols.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.RowCount) - new Vector2(14, 60) + shake, slotMachine.sheetSymbols.SourceRectangle( slots[7]), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                     }
 
                     // Transform animation.
@@ -530,17 +518,11 @@ namespace Wizard.Reels
         /// </summary>
         public void DrawEx(SpriteBatch spriteBatch, bool oversize)
         {
-            Rectangle srcRect = new Rectangle(
-                0,
-                virtualReel.SpinPosition,
-                ReelInfo.Width,
-                ReelInfo.Height * ReelInfo.ReelCount);
-
             Rectangle destRect = new Rectangle(
                 (int)Position.X,
                 (int)Position.Y,
                 ReelInfo.Width,
-                ReelInfo.Height * ReelInfo.ReelCount);
+                ReelInfo.Height * ReelInfo.RowCount);
 
             if((spinningFlag || stopFlag) && !breakFlag)
             {
@@ -554,7 +536,7 @@ namespace Wizard.Reels
             {
                 /* Provjera da se neki od slotova animira, osim kod stop-a gdje mora uvijek crtati sve slotove sa stop simbolima */
                 bool skip = false;
-                for(int a = 0; a < ReelInfo.ReelCount; a++)
+                for(int a = 0; a < ReelInfo.RowCount; a++)
                 {
                     if(animated[a])
                     {
@@ -563,7 +545,7 @@ namespace Wizard.Reels
                     }
                 }
 
-                int maxSlots = 3;
+                int maxSlots = ReelInfo.RowCount;
 
                 /* Crtanje pojedinog slota ukoliko se reel ne vrti, a sveukupno crtanje samo prvih 3 slotova */
                 if(!skip || (virtualReel.SpinPosition == stopValue && !breakFlag))
@@ -583,19 +565,17 @@ namespace Wizard.Reels
 
                             if(!SlotInfo.IsOversizeSymbol((SlotSymbol)(stops[a])) && !oversize)
                             {
-                                SlotSymbol symbol = (SlotSymbol)(stops[a]);
-
-                                SpriteSheet texture = slotMachine.sheetSymbols;
-                                Rectangle rect = texture.SourceRectangle(stops[a]);
+                                SpriteSheet sheet = slotMachine.sheetSymbols;
+                                Rectangle rect = sheet.SourceRectangle(stops[a]);
 
                                 if(slotMachine.Shaking)
                                 {
-                                    spriteBatch.Draw(texture.Texture, (slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos), texture.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
-                                    spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                    spriteBatch.Draw(sheet.Texture, pos + slotMachine.ShakingValue, sheet.SourceRectangle((int)SlotSymbol.Blank), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                    spriteBatch.Draw(sheet.Texture, pos + slotMachine.ShakingValue, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                                 }
                                 else
                                 {
-                                    spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? pos + slotMachine.ShakingValue : pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                                    spriteBatch.Draw(sheet.Texture, pos, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                                 }
                             }
                         }
@@ -608,14 +588,12 @@ namespace Wizard.Reels
                     {
                         if(!animated[a] && SlotInfo.IsOversizeSymbol((SlotSymbol)(stops[a])) && oversize)
                         {
-                            SlotSymbol symbol = (SlotSymbol)(stops[a]);
-
-                            SpriteSheet texture = slotMachine.sheetSymbols;
-                            Rectangle rect = texture.SourceRectangle(stops[a]);
+                            SpriteSheet sheet = slotMachine.sheetSymbols;
+                            Rectangle rect = sheet.SourceRectangle(stops[a]);
 
                             Vector2 anchor = pos - new Vector2(14, 60);
 
-                            spriteBatch.Draw(texture.Texture, slotMachine.Shaking ? anchor + slotMachine.ShakingValue : anchor, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                            spriteBatch.Draw(sheet.Texture, slotMachine.Shaking ? anchor + slotMachine.ShakingValue : anchor, rect, FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                             if(SlotInfo.IsScatter((SlotSymbol)(stops[a])) && oversize)
                             {
                                 if(teaserAnimation.Enabled)
@@ -631,7 +609,7 @@ namespace Wizard.Reels
                     /* Crtanje dijela oversize simbola koji nazire s prvog reela */
                     if(SlotInfo.IsOversizeSymbol((SlotSymbol)(slots[7])) && !oversize)
                     {
-                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.ReelCount) - new Vector2(14, 60) + shake, slotMachine.sheetSymbols.SourceRectangle(slots[7]), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                        spriteBatch.Draw(slotMachine.sheetSymbols.Texture, new Vector2(this.position.X, this.position.Y + ReelInfo.ScaledHeight * ReelInfo.RowCount) - new Vector2(14, 60) + shake, slotMachine.sheetSymbols.SourceRectangle(slots[7]), FadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                     }
 
                     /* Crtanje dijela oversize simbola koji nazire s posljednjeg reela */
@@ -680,7 +658,7 @@ namespace Wizard.Reels
         /// </summary>
         public void CopyTo(SlotMatrix matrix)
         {
-            for(int a = 0; a < ReelInfo.ReelCount; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
                 matrix.SetValues(LineIndex, a, (SlotSymbol)(stops[a]));
 
             matrix.ReelIndex[LineIndex] = reelIndex;
@@ -688,13 +666,13 @@ namespace Wizard.Reels
 
         public void CopyFrom(SlotMatrix matrix, bool feature)
         {
-            for(int a = 0; a < ReelInfo.ReelCount; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
                 slots[a] = (int)matrix.GetValues(LineIndex, a);
 
             int[] tmp = new int[virtualReel.SlotCount];
             // The strip is regenerated for the given mode. reelIndex is then taken from the
             // matrix, so the saved index wins over the one GenerateStripe wrote.
-            slotMachine.PARSheet.GenerateStripe(tmp, LineIndex, ReelInfo.ReelCount, ref this.reelIndex, feature);
+            slotMachine.PARSheet.GenerateStripe(tmp, LineIndex, ReelInfo.RowCount, ref this.reelIndex, feature);
 
             reelIndex = matrix.ReelIndex[LineIndex];
 
@@ -703,10 +681,10 @@ namespace Wizard.Reels
                 this.slots[a] = tmp[a];
             }
 
-            // The current stops are placed at SlotCount-(ReelCount+1) up to SlotCount-2, next to
+            // The current stops are placed at SlotCount-(RowCount+1) up to SlotCount-2, next to
             // the start position set below, so the reel keeps showing the same symbols after the
             // strip is replaced.
-            int localIndex = ReelInfo.ReelCount + 1;
+            int localIndex = ReelInfo.RowCount + 1;
             int localStopsIndex = 0;
             while(localIndex >= 2)
             {
@@ -718,7 +696,7 @@ namespace Wizard.Reels
             virtualReel.SetSlots(slots);
             // The resting position near the strip end is the same area where Spin starts scrolling
             // from.
-            virtualReel.SpinPosition = ReelInfo.Height * (virtualReel.SlotCount - ReelInfo.ReelCount);
+            virtualReel.SpinPosition = ReelInfo.Height * (virtualReel.SlotCount - ReelInfo.RowCount);
         }
 
         public override void AddedToManager()
@@ -741,14 +719,14 @@ namespace Wizard.Reels
         }
 
         /// <summary>
-        /// Builds a fresh strip, and takes the stops from SlotCount-(ReelCount+2) up to
+        /// Builds a fresh strip, and takes the stops from SlotCount-(RowCount+2) up to
         /// SlotCount-3.
         /// </summary>
         public void GenerateSlots()
         {
-            slotMachine.PARSheet.GenerateStripe(this.slots, LineIndex, ReelInfo.ReelCount, ref this.reelIndex, slotMachine.Feature);
+            slotMachine.PARSheet.GenerateStripe(this.slots, LineIndex, ReelInfo.RowCount, ref this.reelIndex, slotMachine.Feature);
 
-            int localIndex = ReelInfo.ReelCount + 2;
+            int localIndex = ReelInfo.RowCount + 2;
             for(int a = this.stops.GetLowerBound(0); a <= this.stops.GetUpperBound(0); a++)
             {
                 this.stops[a] = this.slots[virtualReel.SlotCount - localIndex];
@@ -764,14 +742,14 @@ namespace Wizard.Reels
         /// </summary>
         public void Restore(SlotMatrix matrix)
         {
-            int[] slot = virtualReel.GetSlots;
+            int[] strip = virtualReel.GetSlots;
 
-            slot[virtualReel.SlotCount - 5] = (int)matrix.GetValues(this.LineIndex, 0);
-            slot[virtualReel.SlotCount - 4] = (int)matrix.GetValues(this.LineIndex, 1);
-            slot[virtualReel.SlotCount - 3] = (int)matrix.GetValues(this.LineIndex, 2);
-            slot[virtualReel.SlotCount - 2] = (int)matrix.GetValues(this.LineIndex, 0);
+            strip[virtualReel.SlotCount - 5] = (int)matrix.GetValues(this.LineIndex, 0);
+            strip[virtualReel.SlotCount - 4] = (int)matrix.GetValues(this.LineIndex, 1);
+            strip[virtualReel.SlotCount - 3] = (int)matrix.GetValues(this.LineIndex, 2);
+            strip[virtualReel.SlotCount - 2] = (int)matrix.GetValues(this.LineIndex, 0);
 
-            virtualReel.SetSlots(slot);
+            virtualReel.SetSlots(strip);
 
             this.stops[0] = (int)matrix.GetValues(this.LineIndex, 0);
             this.stops[1] = (int)matrix.GetValues(this.LineIndex, 1);
@@ -792,17 +770,17 @@ namespace Wizard.Reels
         {
             // Read before slots is replaced. The symbol below the old view is carried into the new
             // strip at SlotCount-2, so the first frame matches what was on screen.
-            int wild = slots[7];
+            int belowView = slots[7];
 
             // The length grows with order, so reels later in the stopping order travel further.
-            virtualReel.Init((4 * ReelInfo.ReelCount) + (order * (ReelInfo.ReelCount + 1)) + 4);
+            virtualReel.Init((4 * ReelInfo.RowCount) + (order * (ReelInfo.RowCount + 1)) + 4);
 
             slots = new int[virtualReel.SlotCount];
-            int[] oldStops = new int[ReelInfo.ReelCount];
-            for(int a = 0; a < ReelInfo.ReelCount; a++)
+            int[] oldStops = new int[ReelInfo.RowCount];
+            for(int a = 0; a < ReelInfo.RowCount; a++)
                 oldStops[a] = stops[a];
 
-            for(int a = 0; a < ReelInfo.ReelCount; a++)
+            for(int a = 0; a < ReelInfo.RowCount; a++)
             {
                 stops[a] = (int)matrix.GetValues(this.LineIndex, a);
             }
@@ -811,7 +789,7 @@ namespace Wizard.Reels
             // Decremented because GenerateStripe takes it by ref and advances from it. The new
             // strip is built around the matrix's reel index.
             this.reelIndex = this.slotMachine.StopValues.ReelIndex[this.lineIndex] - 1;
-            slotMachine.PARSheet.GenerateStripe(tmp, LineIndex, ReelInfo.ReelCount, ref this.reelIndex, slotMachine.Feature);
+            slotMachine.PARSheet.GenerateStripe(tmp, LineIndex, ReelInfo.RowCount, ref this.reelIndex, slotMachine.Feature);
 
             for(int a = this.slots.GetLowerBound(0); a <= this.slots.GetUpperBound(0); a++)
             {
@@ -825,16 +803,16 @@ namespace Wizard.Reels
             slots[virtualReel.SlotCount - 5] = oldStops[0];
             slots[virtualReel.SlotCount - 4] = oldStops[1];
             slots[virtualReel.SlotCount - 3] = oldStops[2];
-            slots[virtualReel.SlotCount - 2] = wild;
+            slots[virtualReel.SlotCount - 2] = belowView;
 
             this.spinningFlag = true;
             this.stopFlag = false;
             this.virtualReel.SetSlots(this.slots);
-            // The start position shows the old stops, and stopValue (ReelCount rows down) shows
+            // The start position shows the old stops, and stopValue (RowCount rows down) shows
             // the new stops in slots 4 to 6. distance is the number of pixels to scroll at speed
             // 80 before settling starts.
-            this.virtualReel.SpinPosition = ReelInfo.Height * (virtualReel.SlotCount - (ReelInfo.ReelCount + 3));
-            this.stopValue = ReelInfo.ReelCount * ReelInfo.Height;
+            this.virtualReel.SpinPosition = ReelInfo.Height * (virtualReel.SlotCount - (ReelInfo.RowCount + 3));
+            this.stopValue = ReelInfo.RowCount * ReelInfo.Height;
             this.distance = this.virtualReel.SpinPosition - stopValue;
             this.speed = 80;
             this.stopEventTriggered = false;
@@ -891,8 +869,8 @@ namespace Wizard.Reels
             get
             {
                 int count = 0;
-                for(int a = 0; a < 3; a++)
-                    if(stops[a] == 0) /* 0 - Scatter */
+                for(int a = 0; a < ReelInfo.RowCount; a++)
+                    if(stops[a] == (int)SlotSymbol.Scatter)
                         count++;
 
                 return count == 1;
@@ -908,8 +886,8 @@ namespace Wizard.Reels
             get
             {
                 int count = 0;
-                for(int a = 0; a < 3; a++)
-                    if(stops[a] == 1) /* 1 - Wild */
+                for(int a = 0; a < ReelInfo.RowCount; a++)
+                    if(stops[a] == (int)SlotSymbol.Wizard)
                         count++;
                     else if(a == 1)
                     {
@@ -928,11 +906,11 @@ namespace Wizard.Reels
             get
             {
                 int count = 0;
-                for(int a = 0; a < 3; a++)
-                    if(stops[a] == 1) /* 1 - Wild */
+                for(int a = 0; a < ReelInfo.RowCount; a++)
+                    if(stops[a] == (int)SlotSymbol.Wizard)
                         count++;
 
-                return count == 3;
+                return count == ReelInfo.RowCount;
             }
         }
 
@@ -962,7 +940,6 @@ namespace Wizard.Reels
                 // In normal play, the teaser sound is picked by the number of scatters counted up
                 // to this reel.
                 int count = slotMachine.StopValues.ScatterCountToLine(lineIndex);
-                string markingCount = "teaser" + count.ToString();
 
                 switch(lineIndex)
                 {

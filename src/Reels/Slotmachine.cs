@@ -72,7 +72,7 @@ namespace Wizard.Reels
 		internal Objects.ReelHeader header;
 		private DepthStencilState stencilMask = null;
 		private DepthStencilState stencilTexture = null;
-		// The number of reels (ReelInfo.ReelCount is the rows of a reel).
+		// The number of reels.
 		internal const int Reels = 5;
 		bool[] shiftmap = new bool[Reels];
 
@@ -323,13 +323,13 @@ namespace Wizard.Reels
 
 		public override void Initialize()
 		{
-			parSheet.Initialize(5, 3, manager.ContentByName("default") as RENNONEX.Core.Compression.ZipContentManager);
+			parSheet.Initialize(Reels, ReelInfo.RowCount, manager.ContentByName("default") as RENNONEX.Core.Compression.ZipContentManager);
 			manager.Timer.AddTimer("finished_wait",
-				System.TimeSpan.FromMilliseconds(320));
+				TimeSpan.FromMilliseconds(320));
 			manager.Timer.AddTimer("animation_wait",
-				System.TimeSpan.FromSeconds(2));
+				TimeSpan.FromSeconds(2));
 			manager.Timer.AddTimer("animation_delay",
-				System.TimeSpan.FromMilliseconds(500));
+				TimeSpan.FromMilliseconds(500));
 			foreach (SlotLine subslot in slotLines)
 			{
 				subslot.Initialize();
@@ -489,22 +489,22 @@ namespace Wizard.Reels
 						// the feature 520 ms, and no win otherwise 320 ms.
 						if ((scatterCount >= 3) || (wildcount > 0))
 						{
-							manager.Timer.StartTimer("finished_wait", System.TimeSpan.FromMilliseconds(620));
+							manager.Timer.StartTimer("finished_wait", TimeSpan.FromMilliseconds(620));
 						}
 						else
 						{
-							manager.Timer.StartTimer("finished_wait", System.TimeSpan.FromMilliseconds(420));
+							manager.Timer.StartTimer("finished_wait", TimeSpan.FromMilliseconds(420));
 						}
 					}
 					else
 					{
 						if (this.Feature)
 						{
-							manager.Timer.StartTimer("finished_wait", System.TimeSpan.FromMilliseconds(520));
+							manager.Timer.StartTimer("finished_wait", TimeSpan.FromMilliseconds(520));
 						}
 						else
 						{
-							manager.Timer.StartTimer("finished_wait", System.TimeSpan.FromMilliseconds(320));
+							manager.Timer.StartTimer("finished_wait", TimeSpan.FromMilliseconds(320));
 						}
 					}
 				}
@@ -528,7 +528,7 @@ namespace Wizard.Reels
 							Shaking = true;
 							manager.SoundManager.PlaySound("winalert", false);
 							manager.Timer.StartTimer("animation_wait",
-								System.TimeSpan.FromMilliseconds(1800));
+								TimeSpan.FromMilliseconds(1800));
 							DoWinAlert();
 						}
 						if (OnAnimation != null)
@@ -598,7 +598,7 @@ namespace Wizard.Reels
 				{
 					for (int i = 0; i < slotLines.Count; i++)
 					{
-						Rectangle recback = new Rectangle(slotLines[i].SlotX, slotLines[i].SlotY(0), 222, 564);
+						Rectangle recback = new Rectangle(slotLines[i].SlotX, slotLines[i].SlotY(0), ReelInfo.Width, 564);
 						spriteBatch.Draw(textureBlank, recback, Color.Black);
 					}
 				}
@@ -727,11 +727,11 @@ namespace Wizard.Reels
 			for (int l = 0; l < Reels; l++)
 			{
 				int starty = 65;
-				SlotLine tempSlot = new SlotLine(manager, this, l);
-				tempSlot.Position = new Vector2(startx, starty) + ReelInfo.ReelOffset;
-				tempSlot.Visible = false;
-				tempSlot.OnStop += DoOnSlotStop;
-				slotLines.Add(tempSlot);
+				SlotLine slotLine = new SlotLine(manager, this, l);
+				slotLine.Position = new Vector2(startx, starty) + ReelInfo.ReelOffset;
+				slotLine.Visible = false;
+				slotLine.OnStop += DoOnSlotStop;
+				slotLines.Add(slotLine);
 				// Reels are laid out left to right from x = 132, each at ReelInfo.Width plus a 12
 				// pixel gap from the one before.
 				startx += ReelInfo.Width + 12;
@@ -1029,7 +1029,7 @@ namespace Wizard.Reels
 				foreach (SlotLine sl in slotLines)
 				{
 					// Each reel has three visible rows. The same count is used in SwitchLight.
-					for (int i = 0; i < 3; i++)
+					for (int i = 0; i < ReelInfo.RowCount; i++)
 					{
 						sl.SetAnimation(i, false);
 						sl.SwitchLight(i, true);
@@ -1061,7 +1061,7 @@ namespace Wizard.Reels
 		{
 			foreach (SlotLine sl in slotLines)
 			{
-				for (int i = 0; i < 3; i++)
+				for (int i = 0; i < ReelInfo.RowCount; i++)
 				{
 					sl.SwitchLight(i, value);
 				}
@@ -1265,7 +1265,7 @@ namespace Wizard.Reels
 
 				// The last reel has no next element, so no connector is made for it and its entry
 				// in infos is left as it is.
-				if (l + 1 < 5)
+				if (l + 1 < Slotmachine.Reels)
 				{
 					Vector2 nextelement = line[l + 1];
 					if (nextelement.Y != element.Y)
@@ -1275,32 +1275,28 @@ namespace Wizard.Reels
 							// A jump of more than one row uses the long connector, and a jump of
 							// one row uses the short one. For example, row 0 to row 2 gives the
 							// long left piece.
-							if (((int)(nextelement.Y + 1 - (element.Y + 1)) > 1))
+							if (((int)(nextelement.Y - element.Y) > 1))
 							{
 								Vector2 drawpos = new Vector2(elementPos.X, elementPos.Y + ReelInfo.ScaledHeight + ReelInfo.ScaledHeight / 2);
-								WinLineElement e = WinLineElement.wleLeftLong;
-								infos[l] = new WinLineElementInfo(e, drawpos, payline.Line);
+								infos[l] = new WinLineElementInfo(WinLineElement.wleLeftLong, drawpos, payline.Line);
 							}
 							else
 							{
 								Vector2 drawpos = new Vector2(elementPos.X, elementPos.Y + ReelInfo.Height);
-								WinLineElement e = WinLineElement.wleLeftShort;
-								infos[l] = new WinLineElementInfo(e, drawpos, payline.Line);
+								infos[l] = new WinLineElementInfo(WinLineElement.wleLeftShort, drawpos, payline.Line);
 							}
 						}
 						else
 						{ // next <      
-							if (((int)(element.Y + 1 - (nextelement.Y + 1)) > 1))
+							if (((int)(element.Y - nextelement.Y) > 1))
 							{
 								Vector2 drawpos = new Vector2(elementPos.X, elementPos.Y - ReelInfo.ScaledHeight / 2);
-								WinLineElement e = WinLineElement.wleRightLong;
-								infos[l] = new WinLineElementInfo(e, drawpos, payline.Line);
+								infos[l] = new WinLineElementInfo(WinLineElement.wleRightLong, drawpos, payline.Line);
 							}
 							else
 							{
 								Vector2 drawpos = new Vector2(elementPos.X, elementPos.Y);
-								WinLineElement e = WinLineElement.wleRightShort;
-								infos[l] = new WinLineElementInfo(e, drawpos, payline.Line);
+								infos[l] = new WinLineElementInfo(WinLineElement.wleRightShort, drawpos, payline.Line);
 							}
 						}
 					}

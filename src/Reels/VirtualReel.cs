@@ -9,7 +9,7 @@ using Wizard.Objects;
 namespace Wizard.Reels
 {
     /// <summary>
-    /// A strip of symbols scrolled by a pixel offset, drawn ReelCount rows high with scatter
+    /// A strip of symbols scrolled by a pixel offset, drawn RowCount rows high with scatter
     /// teasers drawn on top.
     /// </summary>
     public class VirtualReel
@@ -27,16 +27,16 @@ namespace Wizard.Reels
             this.teaser = teaser;
 
             this.slots = new int[slotCount];
-            // Starts ReelCount + 3 slots up from the strip's end; for 20 slots and 3 rows this is
+            // Starts RowCount + 3 slots up from the strip's end; for 20 slots and 3 rows this is
             // 14 * 188 = 2632.
-            this.spinPosition = (slotCount - (ReelInfo.ReelCount + 3)) * ReelInfo.Height;
+            this.spinPosition = (slotCount - (ReelInfo.RowCount + 3)) * ReelInfo.Height;
         }
         public void Init(int slotCount)
         {
             this.slotCount = slotCount;
 
             this.slots = new int[slotCount];
-            this.spinPosition = (slotCount - (ReelInfo.ReelCount + 3)) * ReelInfo.Height;
+            this.spinPosition = (slotCount - (ReelInfo.RowCount + 3)) * ReelInfo.Height;
 
         }
 
@@ -75,7 +75,7 @@ namespace Wizard.Reels
 
             // The number of symbol heights still below the offset; an offset of 94 with 20 slots
             // gives 19.5.
-            float slotsAt = (((slotCount) * (float) ReelInfo.Height) - spinPosition) / (float) ReelInfo.Height;
+            float slotsAt = (((slotCount) * (float) ReelInfo.Height) - spinPosition) / ReelInfo.Height;
 
             
             // For 19.5, Ceiling gives 20, so topSlot is 19 - 20 + 2 = 1.
@@ -83,7 +83,7 @@ namespace Wizard.Reels
             // decimal keeps the fraction exact; 19.5 gives 0.5.
             decimal fracPart = (decimal)(slotsAt) - decimal.Truncate((decimal)(slotsAt));
 
-            int remainingHeight = ReelInfo.ReelCount * ReelInfo.Height;
+            int remainingHeight = ReelInfo.RowCount * ReelInfo.Height;
 
             Rectangle rec = new Rectangle(destRect.X, destRect.Y, ReelInfo.Width, ReelInfo.Height);
             if (fracPart > 0)
@@ -100,8 +100,8 @@ namespace Wizard.Reels
 
             Rectangle recSrc = sheetSymbols.SourceRectangle(slots[topSlot]);
             int difference = ReelInfo.Height - rec.Height;
-            int Height = ReelInfo.Height - (ReelInfo.Height - rec.Height);
-            recSrc.Height = Height;
+            int visibleHeight = rec.Height;
+            recSrc.Height = visibleHeight;
             // The source rectangle is shifted down by the hidden part so the lower part of the top
             // symbol is drawn.
             recSrc.Offset(0, difference);
@@ -111,19 +111,19 @@ namespace Wizard.Reels
             // Draw Teaser
             if (SlotInfo.IsScatter((SlotSymbol)slots[topSlot]) && teaser.Enabled)
             {
-                // Slot 14 of the sheet is the teaser overlay, clipped to the same visible height.
-                recSrc = sheetSymbols.SourceRectangle(14);
-                recSrc.Height = Height;
+                // The Blank frame, clipped to the same visible height, goes under the teaser.
+                recSrc = sheetSymbols.SourceRectangle((int)SlotSymbol.Blank);
+                recSrc.Height = visibleHeight;
                 recSrc.Offset(0, difference);
                 teaser.Draw(batch, new Vector2(rec.Left, rec.Top), recSrc, ReelInfo.Scale);
             }
 
             rec.Offset(0, rec.Height * ReelInfo.Scale);
 
-            for (int i = 1; i <= ReelInfo.ReelCount; i++)
+            for (int i = 1; i <= ReelInfo.RowCount; i++)
             {
                 int height = ReelInfo.Height;
-                // The last row is cut to what remains so the reel never draws past ReelCount rows.
+                // The last row is cut to what remains so the reel never draws past RowCount rows.
                 if ((remainingHeight - ReelInfo.Height) < 0)
                 {
                     height = remainingHeight;
@@ -131,13 +131,13 @@ namespace Wizard.Reels
 
                 rec.Height = height;
                 recSrc = sheetSymbols.SourceRectangle(slots[topSlot + i]);
-                recSrc.Height = ReelInfo.Height - (ReelInfo.Height - height);
+                recSrc.Height = height;
                 batch.Draw(sheetSymbols.Texture, new Vector2(rec.Left, rec.Top), recSrc, fadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                 // Draw Teaser
                 if (SlotInfo.IsScatter((SlotSymbol)slots[topSlot + i]) && teaser.Enabled)
                 {
-                    recSrc = sheetSymbols.SourceRectangle(14);
-                    recSrc.Height = ReelInfo.Height - (ReelInfo.Height - height);
+                    recSrc = sheetSymbols.SourceRectangle((int)SlotSymbol.Blank);
+                    recSrc.Height = height;
                     teaser.Draw(batch, new Vector2(rec.Left, rec.Top), recSrc, ReelInfo.Scale);
                 }
 
@@ -147,7 +147,7 @@ namespace Wizard.Reels
                 }
 
                 // Stops before reading past the end of the strip.
-                if (topSlot + i + 1 >= (slotCount - 0))
+                if (topSlot + i + 1 >= slotCount)
                 {
                     break;
                 }
@@ -163,7 +163,7 @@ namespace Wizard.Reels
             
             float height = ReelInfo.Height;
 
-            float slotsAt = (((slotCount) * (float)ReelInfo.Height) - spinPosition) / (float)ReelInfo.Height;
+            float slotsAt = (((slotCount) * (float)ReelInfo.Height) - spinPosition) / ReelInfo.Height;
             
             // Two slots higher than in Draw, since this pass starts two rows above the visible
             // area.
@@ -182,8 +182,8 @@ namespace Wizard.Reels
             }
             drawLoc.Y -= height;
             
-            // Draws ReelCount + 3 rows, the visible ones plus the rows around them.
-            for (int i = 1; i < ReelInfo.ReelCount + 4; i++)
+            // Draws RowCount + 3 rows, the visible ones plus the rows around them.
+            for (int i = 1; i < ReelInfo.RowCount + 4; i++)
             {
                 Rectangle recSrc = sheetSymbols.SourceRectangle(slots[topSlot + i]);
                 // Run once for normal symbols and once for oversize ones, so oversize symbols are
@@ -191,7 +191,7 @@ namespace Wizard.Reels
                 if(  (!oversize && !SlotInfo.IsOversizeSymbol((SlotSymbol)slots[topSlot + i])) || 
                     (oversize && SlotInfo.IsOversizeSymbol((SlotSymbol)slots[topSlot + i]))  )
                 {
-                batch.Draw(sheetSymbols.Texture, drawLoc, sheetSymbols.SourceRectangle(14), fadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
+                batch.Draw(sheetSymbols.Texture, drawLoc, sheetSymbols.SourceRectangle((int)SlotSymbol.Blank), fadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
                 // Oversize symbols are moved up and left by 14 x 60 pixels so they stay centred on
                 // their cell.
                 batch.Draw(sheetSymbols.Texture, oversize ? drawLoc - new Vector2(14, 60) : drawLoc, recSrc, fadeColor, 0, Vector2.Zero, ReelInfo.Scale, SpriteEffects.None, 0);
@@ -200,9 +200,9 @@ namespace Wizard.Reels
                 // Draw Teaser
                 if (SlotInfo.IsScatter((SlotSymbol)slots[topSlot + i]) && teaser.Enabled)
                 {
-                    teaser.Draw(batch, drawLoc - new Vector2(14, 60), sheetSymbols.SourceRectangle(13), ReelInfo.Scale);
+                    teaser.Draw(batch, drawLoc - new Vector2(14, 60), sheetSymbols.SourceRectangle((int)SlotSymbol.ScatterBlur), ReelInfo.Scale);
                 }
-                if (topSlot + i + 1 >= (slotCount - 0))
+                if (topSlot + i + 1 >= slotCount)
                 {
                     break;
                 }

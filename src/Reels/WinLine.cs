@@ -276,7 +276,6 @@ namespace Wizard.Reels
                     if (lineIndex >= drawList.Count)
                     {
                         // Alle Gewinnlinien sind gezeichnet, wir starten den riesen Loop
-                        lineIndex--;
                         lineIndex = -1;
                         // drawList must hold at least one line here, or this throws.
                         drawList[0].Start();
@@ -589,7 +588,7 @@ namespace Wizard.Reels
         public void SwitchState(int line)
         {
             for (int i = 0; i < 10; i++)
-                disabled[i] = !(i == line - 1);
+                disabled[i] = i != line - 1;
         }
 
         public override void Draw(SpriteBatch spriteBatch)
@@ -660,7 +659,7 @@ namespace Wizard.Reels
             manager.ContentByName("winlineinfo").Unload();
             // Forces a collection after unloading the content manager so the freed texture memory
             // is reclaimed right away.
-            System.GC.Collect();
+            GC.Collect();
             base.DoAfterOutTransition();
         }
 
