@@ -38,30 +38,30 @@ namespace Egypt
             // made from the loading screen.
             AdMobInterstitial.Initialize(this, "YOUR_ADMOB_AD_UNIT_ID");
 
-            SlotmachineGame g = new SlotmachineGame();
+            SlotmachineGame game = new SlotmachineGame();
             
             // MonoGame registers its Android view as a service; it must be the content view before
             // Run starts the loop.
-            View gameView = (View)g.Services.GetService(typeof(View));
+            View gameView = (View)game.Services.GetService(typeof(View));
             this.SetContentView(gameView);
 
-            g.Run();
+            game.Run();
         }
         protected override void OnResume()
         {
             base.OnResume();
             // firstRun skips the ad on the resume that follows OnCreate, so an ad appears only
             // when a trial player returns to the app.
-            if (!firstRun && RENNONEX.Core.Store.StoreManager.Initialized && RENNONEX.Core.Logic.PlayerAccount.Instance.Trial && !RENNONEX.Core.AdNetworks.AdMob.AdMobInterstitial.IsActive)
+            if (!firstRun && StoreManager.Initialized && PlayerAccount.Instance.Trial && !AdMobInterstitial.IsActive)
             {
-                RENNONEX.Core.AdNetworks.AdMob.AdMobInterstitial.ShowAd();
+                AdMobInterstitial.ShowAd();
             }
             firstRun = false;
         }
         protected override void OnDestroy()
         {
             // Billing is torn down before base.OnDestroy while the activity is still valid.
-            RENNONEX.Core.Store.StoreManager.UnInitialize();
+            StoreManager.UnInitialize();
 
             base.OnDestroy();
         }

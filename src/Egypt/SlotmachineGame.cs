@@ -124,7 +124,7 @@ namespace Egypt
             // the device.
             RENNONEX.Core.SpriteBatchExt.SpriteBatchExtension.Init(GraphicsDevice, 1422, 800);
 
-            /// Activate Gestures
+            // Activate Gestures
             TouchPanel.EnabledGestures =
                 GestureType.Tap | GestureType.Hold | GestureType.PinchComplete;
             TouchPanel.EnableMouseGestures = true;
@@ -144,7 +144,7 @@ namespace Egypt
             widgetManager.CreateContent("dialog", "Content");
             // The account is loaded before the game screen is built, since the screen and the ad
             // checks read its Trial state.
-            RENNONEX.Core.Logic.PlayerAccount.Instance.LoadFromIsolatedStorage();
+            PlayerAccount.Instance.LoadFromIsolatedStorage();
             gamescreen = new GameScreen(widgetManager, null);
             gamescreen.AfterInTransition += new EventHandler(gamescreen_AfterInTransition);
             // The game screen stays hidden until loading completes and it fades in.
@@ -168,7 +168,7 @@ namespace Egypt
         void StoreManager_OnInitialized(object sender, EventArgs e)
         {
             // Runs only when loading has already finished and set _showAd.
-            if (RENNONEX.Core.Logic.PlayerAccount.Instance.Trial && _showAd)
+            if (PlayerAccount.Instance.Trial && _showAd)
             {
                 RENNONEX.Core.AdNetworks.AdMob.AdMobInterstitial.ShowAd();
             }
@@ -178,7 +178,7 @@ namespace Egypt
         {
             // Without a ready store the trial state is not yet known, so the ad is deferred to
             // StoreManager_OnInitialized.
-            if (RENNONEX.Core.Store.StoreManager.Initialized && RENNONEX.Core.Logic.PlayerAccount.Instance.Trial)
+            if (StoreManager.Initialized && PlayerAccount.Instance.Trial)
             {
                 RENNONEX.Core.AdNetworks.AdMob.AdMobInterstitial.ShowAd();
             }
@@ -272,7 +272,7 @@ namespace Egypt
         /// </summary>
         protected void OnLoadingThread(object sender, EventArgs e)
         {
-            RENNONEX.Core.Logic.PlayerAccount.Instance.Net_Login();
+            PlayerAccount.Instance.Net_Login();
         }
         /// <summary>
         /// This is called when the game should draw itself.
@@ -292,12 +292,12 @@ namespace Egypt
                 {
                     GraphicsDevice.SetRenderTarget(_renderTarget);
                     // Because this is render the game to a RenderTarget, we can clear the entire screen.
-                    GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Transparent);
+                    GraphicsDevice.Clear(Color.Transparent);
 
                 }
                 else
                 {
-                    GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
+                    GraphicsDevice.Clear(Color.Black);
                 }
             }
             else
@@ -306,7 +306,7 @@ namespace Egypt
                 // Scaling is on and the viewport is reset each frame, because the whole screen
                 // must be cleared whatever the scene size.
                 RENNONEX.Core.SpriteBatchExt.SpriteBatchExtension.ResetViewPort();
-                GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
+                GraphicsDevice.Clear(Color.Black);
             }
 
             base.Draw(gameTime);
@@ -322,14 +322,14 @@ namespace Egypt
                 // render the texture on the screen
                 RENNONEX.Core.SpriteBatchExt.SpriteBatchExtension.ResetViewPort();
                 // Black fills the screen area left free by the scaled target.
-                GraphicsDevice.Clear(Microsoft.Xna.Framework.Color.Black);
+                GraphicsDevice.Clear(Color.Black);
                 RENNONEX.Core.SpriteBatchExt.SpriteBatchExtension.Enabled = true;
                 RENNONEX.Core.SpriteBatchExt.SpriteBatchExtension.Begin(spriteBatch);
 
                 // End is in finally so a failed Draw leaves no batch open for the next frame.
                 try
                 {
-                    spriteBatch.Draw(_renderTarget, Microsoft.Xna.Framework.Vector2.Zero, Microsoft.Xna.Framework.Color.White);
+                    spriteBatch.Draw(_renderTarget, Vector2.Zero, Color.White);
                 }
                 finally
                 {

@@ -24,7 +24,6 @@ using RENNONEX.UI;
 using Wizard.Logic;
 using Wizard.Objects;
 using Wizard.Reels;
-using Wizard.GameScreens;
 
 namespace Wizard.GameScreens
 {
@@ -1002,7 +1001,7 @@ namespace Wizard.GameScreens
         /// First press starts loading and saves the current state. A press while the table is shown
         /// closes it.
         /// </summary>
-        protected void PayTableButtonClick(object obj, EventArgs e)
+        protected void PayTableButtonClick(object sender, EventArgs e)
         {
             manager.SoundManager.PlaySoundNew("click");
             if (!GameStateIs(GameState.PayTable)) {
@@ -1059,7 +1058,7 @@ namespace Wizard.GameScreens
         protected void DoOnSlotMachineStartWinning(object sender, EventArgs args)
         {
             int totalWin = slotMachine.PayLines.CalcTotalWin();
-            player.ActionPunkteGewinn(totalWin, (double)WinLineHelper.WinAnimationDuration(slotMachine.PayLines));
+            player.ActionPunkteGewinn(totalWin, WinLineHelper.WinAnimationDuration(slotMachine.PayLines));
             playerUI.UpdateGamePays(totalWin);
 
             if (GameStateIs(GameState.Normal)) {

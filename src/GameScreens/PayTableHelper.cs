@@ -75,8 +75,7 @@ namespace Wizard.GameScreens
 		
 		public static string FormatPayout(int payout, SpriteFont font)
 		{
-			string s = payout.ToString();
-			return s;
+			return payout.ToString();
 		}
 
 		public static Vector2 TextPosition(int a, int b)

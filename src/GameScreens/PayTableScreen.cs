@@ -179,7 +179,7 @@ namespace Wizard.GameScreens
             ++pageIndex;
         }
 
-        protected void UpdatePayOut(float value)
+        protected void UpdatePayOut(float bet)
         {
             for (int a = text.GetLowerBound(0); a <= text.GetUpperBound(0); a++)
             {
@@ -188,7 +188,7 @@ namespace Wizard.GameScreens
                     // Row a maps to symbol a + 1 and column b to 5 - b matches, so columns run 5,
                     // 4, 3. The product with the bet is truncated to int, e.g. multiplier 2.5 at
                     // bet 3 shows "7".
-                    text[a, b] = ((int)(OddsTable.GetMultiplier((SlotSymbol)(a + 1), 5 - b) * value)).ToString();
+                    text[a, b] = ((int)(OddsTable.GetMultiplier((SlotSymbol)(a + 1), 5 - b) * bet)).ToString();
                 }
             }
         }

@@ -101,15 +101,15 @@ namespace Wizard.Logic
 			int index = -1;
 			
 			// Three visible symbols per reel.
-			int[] v = new int[3];
+			int[] symbols = new int[3];
 
-			Generate(line, v, ref index, feature);
+			Generate(line, symbols, ref index, feature);
 
 			// Stores the start stop so the reel can later continue from it.
 			matrix.ReelIndex[line] = index;
 			for (int i = 0; i < matrix.ReelLength; i++)
 			{
-				matrix.SetValues(line, i, (SlotSymbol)v[i]);
+				matrix.SetValues(line, i, (SlotSymbol)symbols[i]);
 			}
 		}
 
@@ -180,9 +180,7 @@ namespace Wizard.Logic
 
 		private void Generate(int line, int[] slotLine, ref int reelIndex, bool feature)
 		{
-			int rand = 0;
-			
-			rand = CasinoRNG.GetNumber(0, (feature ? vReelsFeature[line] : vReels[line]).Count - 3);
+			int rand = CasinoRNG.GetNumber(0, (feature ? vReelsFeature[line] : vReels[line]).Count - 3);
 
 			reelIndex = rand;
 

@@ -44,8 +44,8 @@ namespace Wizard.Logic
 
         public void FromSlotMatrix(SlotMatrix matrix)
         {
-            for (int reel = 0; reel < 5; reel++)
-                for (int row = 0; row < 3; row++)
+            for (int reel = 0; reel < matrix.ReelCount; reel++)
+                for (int row = 0; row < matrix.ReelLength; row++)
                     board[reel, row] = matrix.GetValues(reel, row);
         }
 

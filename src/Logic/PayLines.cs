@@ -111,19 +111,18 @@ namespace Wizard.Logic
 
 		public int CalcTotalWin()
 		{
-			int tw = 0;
+			int totalWin = 0;
 			foreach (PayLine pl in items)
 			{
 				if (pl.LineWon)
 				{
 					// Each line is rounded on its own before summing. Math.Round rounds halves to
 					// even, so a multiplier of 1.5 at a bet of 3 gives 4.5, which becomes 4.
-					int iw = (int)Math.Round(pl.Multiplier * Einsatz);
-					tw = tw + iw;
+					totalWin += (int)Math.Round(pl.Multiplier * Einsatz);
 				}
 			}
 
-			return tw;
+			return totalWin;
 		}
 
 		public bool CheckWin(SlotMatrix matrix)
@@ -224,7 +223,7 @@ namespace Wizard.Logic
 		{
 			get
 			{
-				return ((PayLine)items[index]);
+				return items[index];
 			}
 		}
 
@@ -287,29 +286,28 @@ namespace Wizard.Logic
 		{
 			get
 			{
-				int mwc = 0;
+				int maxWinCount = 0;
 
 				foreach (PayLine pl in items)
 				{
-					if (pl.WinCount > mwc)
-						mwc = pl.WinCount;
+					if (pl.WinCount > maxWinCount)
+						maxWinCount = pl.WinCount;
 				}
 
-				return mwc;
+				return maxWinCount;
 			}
 		}
 
 		public bool WinSymbolIs(SlotSymbol symbol)
 		{
 			// Also true when no line has won.
-			bool eq = true;
 			foreach (PayLine pl in items)
 			{
 				if ((pl.LineWon) && (pl.WinSymbol != symbol))
 					return false;
 			}
 
-			return eq;
+			return true;
 		}
 
 		public bool FiveOfAKind
