@@ -76,7 +76,7 @@ namespace Wizard.Objects
                 // Frame from total time, e.g. 1.5 s at 12 fps with 10 frames gives frame 18 % 10 =
                 // 8; a frame count of 0 throws.
                 animationIndex = (int)(time * animationFramesPerSecond) % animationFrameCount;
-                totalAnimationFrames += (int)((time * animationFramesPerSecond) / (AnimationFrameCount));
+                totalAnimationFrames += (int)((time * animationFramesPerSecond) / AnimationFrameCount);
 
                 if (animationType == AnimationType.SingleRun)
                 {

@@ -287,12 +287,12 @@ namespace Wizard.Objects
         {
             // Enabled is read before updating so that the step from running to stopped can be
             // seen; OnFinished fires only on that frame.
-            bool tEnabled = Enabled;
+            bool wasEnabled = Enabled;
 
             animation_a.Update(gameTime);
             animation_b.Update(gameTime);
 
-            if (tEnabled && !Enabled)
+            if (wasEnabled && !Enabled)
             {
                 if (OnFinished != null)
                 {

@@ -16,7 +16,7 @@ namespace Wizard.Objects
         private bool enabled;
         internal bool isLoaded;
         private bool loop;
-        internal bool animation;
+        internal bool animating;
         internal Vector2 scaleOffset = Vector2.Zero;
         private float scale = 1f;
 
@@ -43,7 +43,7 @@ namespace Wizard.Objects
                     animationIndex = StartIndex;
                     elapsedTime = 0f;
                     loop = false;
-                    animation = value;
+                    animating = value;
                     if (StartDelay != TimeSpan.Zero)
                         startWait.Start(StartDelay);
                 }
@@ -64,7 +64,7 @@ namespace Wizard.Objects
 
         public AnimationType Type { get; set; }
 
-        public bool IsAnimating { get { return animation; } }
+        public bool IsAnimating { get { return animating; } }
 
         public float Scale
         {
@@ -97,19 +97,19 @@ namespace Wizard.Objects
 
         public event EventHandler OnFinished;
 
-        public SlotAnimation(int frameCount, SlotAnimationType slotanitype)
+        public SlotAnimation(int frameCount, SlotAnimationType slotAniType)
         {
             animationFramesPerSecond = 12;
             animationFrameCount = frameCount;
             Type = AnimationType.Loop;
-            SlotAniType = slotanitype;
+            SlotAniType = slotAniType;
         }
 
         public virtual void Update(GameTime gameTime)
         {
             if (Enabled)
             {
-                if (animation)
+                if (animating)
                 {
                     if (StartDelay != TimeSpan.Zero)
                     {
@@ -147,7 +147,7 @@ namespace Wizard.Objects
                             }
                             else
                             {
-                                animation = false;
+                                animating = false;
                                 if (OnFinished != null)
                                     OnFinished(this, EventArgs.Empty);
                             }

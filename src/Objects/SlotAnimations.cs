@@ -19,12 +19,12 @@ namespace Wizard.Objects
     {
         #region variables
         private AnimationPlayer aniPlayer;
-        private SlotAnimation[,] animations = new SlotAnimation[5,3];
-        private SlotAnimation[,] animationsOverlay = new SlotAnimation[5,3];
-        private SlotAnimation[,] winalertborder = new SlotAnimation[5,3];
+        private SlotAnimation[,] animations = new SlotAnimation[Slotmachine.Reels, ReelInfo.MirrorHeight];
+        private SlotAnimation[,] animationsOverlay = new SlotAnimation[Slotmachine.Reels, ReelInfo.MirrorHeight];
+        private SlotAnimation[,] winalertborder = new SlotAnimation[Slotmachine.Reels, ReelInfo.MirrorHeight];
         private List<SlotLine> slotLines;
         private bool enabled;
-        private Vector2[,] drawPositions = new Vector2[5,3];
+        private Vector2[,] drawPositions = new Vector2[Slotmachine.Reels, ReelInfo.MirrorHeight];
         private Slotmachine slotmachine;
         public bool Enabled { get { return enabled; } set { enabled = value; if (value) { InitDrawPositions(); } } }
         protected Slotmachine Slotmachine { get { return (Slotmachine)Parent; } }
@@ -48,8 +48,8 @@ namespace Wizard.Objects
             if (!Enabled)
                 return;
 
-            for (int col=0; col<5; col++)
-                for (int slot=0; slot<3; slot++)
+            for (int col=0; col<Slotmachine.Reels; col++)
+                for (int slot=0; slot<ReelInfo.MirrorHeight; slot++)
                 {
                     SlotAnimation sa = animations[col,slot];
                     if ((sa!=null)&& sa.Enabled)
@@ -89,8 +89,8 @@ namespace Wizard.Objects
 
             try
             {
-                for (int col = 0; col < 5; col++)
-                    for (int slot = 0; slot < 3; slot++)
+                for (int col = 0; col < Slotmachine.Reels; col++)
+                    for (int slot = 0; slot < ReelInfo.MirrorHeight; slot++)
                     {
                         SlotAnimation sa = animationsOverlay[col, slot];
                         if ((sa != null) && sa.Enabled)
@@ -143,7 +143,7 @@ namespace Wizard.Objects
             StopAnimation(false);
 
             int count = 0;
-            int[,] slotMap = new int[5,3];
+            int[,] slotMap = new int[Slotmachine.Reels, ReelInfo.MirrorHeight];
 
             winLine.ToSlotMap(ref slotMap, true, feature);
 
@@ -179,8 +179,8 @@ namespace Wizard.Objects
   
         public void StopAnimation(bool complete)
         {
-            for (int col=0; col<5; col++)
-                for (int slot=0; slot<3; slot++)
+            for (int col=0; col<Slotmachine.Reels; col++)
+                for (int slot=0; slot<ReelInfo.MirrorHeight; slot++)
             {
                 SlotAnimation sa = animations[col,slot];
                 // Only SymbolWinAnimation instances are cleared here; other animation kinds in the
@@ -217,8 +217,8 @@ namespace Wizard.Objects
         public void Reset()
         {
             Enabled = false;
-            for (int col = 0; col < 5; col++)
-                for (int slot = 0; slot < 3; slot++)
+            for (int col = 0; col < Slotmachine.Reels; col++)
+                for (int slot = 0; slot < ReelInfo.MirrorHeight; slot++)
                 {
                     SlotAnimation sa = animations[col, slot];
                     if (sa != null)
@@ -252,7 +252,7 @@ namespace Wizard.Objects
             for (int col = 0; col < slotLines.Count; col++)
             {
                 Vector2 startDp = new Vector2(slotLines[col].SlotX, slotLines[col].SlotY(0));
-                for (int slot = 0 ; slot < 3; slot++)
+                for (int slot = 0 ; slot < ReelInfo.MirrorHeight; slot++)
                 {
                     drawPositions[col,slot] = startDp;
                     // Each slot sits one scaled symbol height below the one above it, starting
@@ -579,7 +579,7 @@ namespace Wizard.Objects
         private RENNONEX.Core.Animation.TimeBasedAnimation animation = new RENNONEX.Core.Animation.TimeBasedAnimation();
         private RENNONEX.Core.Animation.TimeBasedAnimation animation_move = new RENNONEX.Core.Animation.TimeBasedAnimation();
         private int _state = -1;
-        private int _m_state = -1;
+        private int _moveState = -1;
         private SpriteSheetRuntime.SpriteSheet sheet;
         private RENNONEX.Core.UI2.SpriteFontText text;
         private bool enabled = false;
@@ -649,7 +649,7 @@ namespace Wizard.Objects
 
             animation.Start(TimeSpan.FromMilliseconds(1800), 1);
             _state = 0;
-            _m_state = 0;
+            _moveState = 0;
 
             Visible = true;
             text.Visible = true;
@@ -733,7 +733,7 @@ namespace Wizard.Objects
             {
                 // Slide-in stages: from -192 down to 28 in 200 ms, up to 4 in 50 ms, then down to
                 // 8 in 50 ms, for a small bounce before it settles.
-                switch (_m_state)
+                switch (_moveState)
                 {
                     case 0:
                         {
@@ -741,7 +741,7 @@ namespace Wizard.Objects
                             if (!animation_move.Enabled)
                             {
                                 animation_move.Start(TimeSpan.FromMilliseconds(50), 1);
-                                _m_state = 1;
+                                _moveState = 1;
 
                             }
                             else
@@ -753,7 +753,7 @@ namespace Wizard.Objects
                             animation_move.Update(gameTime);
                             if (!animation_move.Enabled)
                             {
-                                _m_state = 2;
+                                _moveState = 2;
                                 animation_move.Start(TimeSpan.FromMilliseconds(50), -1);
                             }
                             else
@@ -765,7 +765,7 @@ namespace Wizard.Objects
                             animation_move.Update(gameTime);
                             if (!animation_move.Enabled)
                             {
-                                _m_state = -1;
+                                _moveState = -1;
                             }
                             else
                                 TopLeft = new Vector2(0 + (manager.ScreenRect.Width / 2 - Width / 2), 8 - 4 * animation_move.Position);
@@ -829,7 +829,7 @@ namespace Wizard.Objects
             this.alphaEffect.Projection = projectionMatrix;
             // Pixels with alpha up to this reference are discarded, keeping faint edges out of the
             // stencil mask.
-            this.alphaEffect.ReferenceAlpha = (22);
+            this.alphaEffect.ReferenceAlpha = 22;
         }
 
         /// <summary>
@@ -959,7 +959,7 @@ namespace Wizard.Objects
         {
             if ((enabled) && (animation.Enabled))
             {
-                for (int i = 0; i < 3; i++ )
+                for (int i = 0; i < ReelInfo.RowCount; i++ )
                     if (map[i])
                         animation.Draw(spriteBatch, new Vector2(slotline.SlotX, slotline.SlotY(i)), FadeColor, false);
                     else
@@ -981,7 +981,7 @@ namespace Wizard.Objects
         private int startIndex;
         private RENNONEX.Core.Animation.TimeBasedAnimation animation = new RENNONEX.Core.Animation.TimeBasedAnimation();
         private RENNONEX.Core.Timer.SimpleTimer timerDelay = new RENNONEX.Core.Timer.SimpleTimer();
-        private Vector2[] dps = new Vector2[3];
+        private Vector2[] dps = new Vector2[ReelInfo.RowCount];
         private bool enabled = false;
         private bool finished = false;
         /// <summary>
@@ -1003,7 +1003,7 @@ namespace Wizard.Objects
         {
             this.startIndex = startIndex;
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < ReelInfo.RowCount; i++)
                 dps[i] = new Vector2(slotmachine.SlotLines[startIndex].SlotX, slotmachine.SlotLines[startIndex].SlotY(i));
 
             animation.Start(TimeSpan.FromMilliseconds(500), 1);
@@ -1051,17 +1051,17 @@ namespace Wizard.Objects
                 else
                 {
                     animation.Update(gameTime);
-                    for (int i = 0; i < 3; i++)
+                    for (int i = 0; i < ReelInfo.RowCount; i++)
                     {
                         Vector2 dp = Vector2.Zero, dpo = new Vector2(slotmachine.SlotLines[startIndex].SlotX, slotmachine.SlotLines[startIndex].SlotY(i));
                         if (startIndex < 1)
-                            dp = new Vector2(slotmachine.SlotLines[startIndex].SlotX - Wizard.Reels.ReelInfo.Width, slotmachine.SlotLines[startIndex].SlotY(i));
+                            dp = new Vector2(slotmachine.SlotLines[startIndex].SlotX - ReelInfo.Width, slotmachine.SlotLines[startIndex].SlotY(i));
                         else
                             dp = new Vector2(slotmachine.SlotLines[startIndex - 1].SlotX, slotmachine.SlotLines[startIndex - 1].SlotY(i));
 
                         // Only X is eased with SmoothStep; Y is taken directly from the target
                         // slot.
-                        dps[i] = new Vector2(Microsoft.Xna.Framework.MathHelper.SmoothStep(dpo.X, dp.X, animation.Position), dp.Y);
+                        dps[i] = new Vector2(MathHelper.SmoothStep(dpo.X, dp.X, animation.Position), dp.Y);
                     }
                 }
             }
@@ -1071,8 +1071,8 @@ namespace Wizard.Objects
         public override void Draw(SpriteBatch spriteBatch)
         {
             if (enabled)
-                for (int i = 0; i < 3; i++)
-                    spriteBatch.Draw(slotmachine.sheetSymbols.Texture, dps[i], slotmachine.sheetSymbols.SourceRectangle(1), FadeColor);
+                for (int i = 0; i < ReelInfo.RowCount; i++)
+                    spriteBatch.Draw(slotmachine.sheetSymbols.Texture, dps[i], slotmachine.sheetSymbols.SourceRectangle((int)SlotSymbol.Wizard), FadeColor);
         }
         #endregion methods
     }

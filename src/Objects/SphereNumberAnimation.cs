@@ -328,10 +328,10 @@ namespace Wizard.Objects
                             animation.Start(TimeSpan.FromMilliseconds(100d * Speed), 1);
                             _state = 0;
                             _scale = 0.9f;
-                            var tnumber = _number;
+                            var previousNumber = _number;
                             // Redraws until the number differs, so every flash visibly changes the
                             // frame.
-                            while (_number == tnumber)
+                            while (_number == previousNumber)
                             {
                                 _number = CasinoRNG.GetNumberRange(0, 3);
                             }

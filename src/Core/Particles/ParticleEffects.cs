@@ -35,7 +35,7 @@ namespace Wizard.Core.Particles
 			particle.Scale = scale;
 			// Textures come from LoadContent; starting before it has run hands the systems a null
 			// texture.
-			particle.Start(new Vector2(position.X, position.Y), textureParticle, count, delay);
+			particle.Start(position, textureParticle, count, delay);
 			items.Add(particle);
 
 			ParticleGlowEffect glow = new ParticleGlowEffect();
@@ -52,7 +52,7 @@ namespace Wizard.Core.Particles
 			ParticleStarSystem particle = new ParticleStarSystem();
 			particle.ParticleColor = color;
 			particle.Scale = scale;
-			particle.Start(new Vector2(position.X, position.Y), textureParticle, count, delay, lifeTime, speed);
+			particle.Start(position, textureParticle, count, delay, lifeTime, speed);
 			items.Add(particle);
 
 			ParticleGlowEffect glow = new ParticleGlowEffect();
@@ -89,7 +89,7 @@ namespace Wizard.Core.Particles
 
 		public void Start(Vector2 position, int count, int delay, 
 		                  bool useParticle, Color particleColor, bool particleBlendAdditive,
-		                  bool useGlow, Color glowColor, bool glowBlendAddtive,
+		                  bool useGlow, Color glowColor, bool glowBlendAdditive,
 		                  int layer, float scale)
 		{
 			if (useParticle)
@@ -108,7 +108,7 @@ namespace Wizard.Core.Particles
 				ParticleGlowEffect glow = new ParticleGlowEffect();
 				glow.Scale = scale;
 				glow.Color = glowColor;
-				glow.BlendAdditive = glowBlendAddtive;
+				glow.BlendAdditive = glowBlendAdditive;
 				glow.Layer = layer;
 				// Here the glow is shifted 40 pixels up and left of the burst center, unlike the
 				// other overloads.

@@ -101,12 +101,12 @@ namespace Wizard.Core.Particles
 		private Vector2 RotateVector2(Vector2 point, float radians, Vector2 pivot) {
 			float cosAng = (float)Math.Cos(radians);
 			float sinAng = (float)Math.Sin(radians);
-			Vector2 tmp;
-			tmp.X = point.X - pivot.X;
-			tmp.Y = point.Y - pivot.Y;
+			Vector2 offset;
+			offset.X = point.X - pivot.X;
+			offset.Y = point.Y - pivot.Y;
 			return new Vector2 { 
-				X = ((tmp.X * cosAng) - (tmp.Y * sinAng)) + pivot.X, 
-				Y = ((tmp.X * sinAng) + (tmp.Y * cosAng)) + pivot.Y 
+				X = ((offset.X * cosAng) - (offset.Y * sinAng)) + pivot.X, 
+				Y = ((offset.X * sinAng) + (offset.Y * cosAng)) + pivot.Y 
 			}; 
 		}
     }
