@@ -143,7 +143,7 @@ namespace Tests
                 int threadEvent = 0, completeThread = 0;
                 manager.OnLoadingThread += (s, e) => threadEvent = Environment.CurrentManagedThreadId;
                 manager.OnLoadingComplete += (s, e) => completeThread = Environment.CurrentManagedThreadId;
-                ((IGameComponent)manager).Initialize();
+                manager.Initialize();
                 GameTime time = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
                 ((IUpdateable)manager).Update(time);
                 for (int i = 0; i < 100 && completeThread == 0; i++)

@@ -39,7 +39,7 @@ namespace Tests
                         SlotmachineGame game = current.GetValue(null) as SlotmachineGame;
                         if (game == null || game.Components.Count < 1)
                             continue;
-                        GameScreen screen = game == null ? null : GameDriver.Widget<GameScreen>(game);
+                        GameScreen screen = GameDriver.Widget<GameScreen>(game);
                         SlotGameBar3 bar = screen == null ? null : GameDriver.Widget<SlotGameBar3>(game);
                         if (bar != null && bar.Visible && screen.State == WidgetState.Active && GameDriver.Widget<LoadingScreen>(game) == null)
                         {

@@ -100,14 +100,14 @@ namespace Tests
             typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.OpenALSoundController").GetMethod("EnsureInitialized").Invoke(null, null);
         }
 
-        /// <summary>The widgets the game's manager holds, of a type.</summary>
+        /// <summary>The first widget of a type that the game's manager holds.</summary>
         public static T Widget<T>(Game game)
         {
             WidgetManager manager = game.Components.OfType<WidgetManager>().SingleOrDefault();
             return manager == null ? default(T) : manager.Snapshot().OfType<T>().FirstOrDefault();
         }
 
-        /// <summary>A private field of the first commit's classes.</summary>
+        /// <summary>A field of the game's classes, private ones included, by name.</summary>
         public static T Field<T>(object owner, string name)
         {
             return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);

@@ -69,9 +69,9 @@ namespace RENNONEX.Core.Compression
                 string line;
                 while ((line = reader.ReadLine()) != null)
                 {
-                    string[] v = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                    if (v.Length == 4)
-                        frames.Add(new Rectangle(int.Parse(v[0]), int.Parse(v[1]), int.Parse(v[2]), int.Parse(v[3])));
+                    string[] fields = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (fields.Length == 4)
+                        frames.Add(new Rectangle(int.Parse(fields[0]), int.Parse(fields[1]), int.Parse(fields[2]), int.Parse(fields[3])));
                 }
             }
             return frames;
@@ -102,7 +102,7 @@ namespace RENNONEX.Core.Compression
             {
                 foreach (object asset in assets.Values)
                 {
-                    IDisposable disposable = (asset as SpriteSheet) != null ? ((SpriteSheet)asset).Texture : asset as IDisposable;
+                    IDisposable disposable = asset is SpriteSheet sheet ? sheet.Texture : asset as IDisposable;
                     if (disposable != null)
                         disposable.Dispose();
                 }

@@ -21,7 +21,7 @@ namespace Tests
 {
     /// <summary>The game played through taps on the bar and the ladder, on boards the tests set.</summary>
     [Collection("Game")]
-    public class JobTestsPlay
+    public class PlayTests
     {
         // Lines 1 (Owl) and 2 (Ace) pay 3 of a kind, 15 + 5 at a bet of 10; nothing else pays.
         private const string TwoLines = "726 724 725 89a bc3", NoWin = "345 678 9ab 345 678";
@@ -188,7 +188,10 @@ namespace Tests
                     taken |= balance > 0;
                     balance = 0;
                     if (spun || lost && taken)
-                        return !(spun = false);
+                    {
+                        spun = false;
+                        return true;
+                    }
                     g.Tap(SlotGameBarButton.Start);
                     spun = true;
                 }

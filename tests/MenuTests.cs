@@ -25,7 +25,7 @@ namespace Tests
     /// The menu, the kept account, the trial rules and the Back key, played as GameScreen joins them.
     /// </summary>
     [Collection("Game")]
-    public class JobTestsMenu
+    public class MenuTests
     {
         // SDL's event queue, where the window's keys arrive.
         [DllImport("libSDL2-2.0.so.0")]

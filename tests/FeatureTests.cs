@@ -20,16 +20,14 @@ namespace Tests
     /// Autoplay, the pay table, the free games and the refill, played through the game screen.
     /// </summary>
     [Collection("Game")]
-    public class JobTestsFeature
+    public class FeatureTests
     {
-        private const int Scatter = 0, Wild = 1, Jack = 10, Ten = 11, Nine = 12;
-
         /// <summary>Each reel's strip holds one symbol only.</summary>
-        private static void Strips(PlayedGame g, bool feature, params int[] symbols)
+        private static void Strips(PlayedGame g, bool feature, params SlotSymbol[] symbols)
         {
             List<int>[] strips = GameDriver.Field<List<int>[]>(GameDriver.Field<PARS>(g.Machine, "parSheet"), feature ? "vReelsFeature" : "vReels");
             for (int reel = 0; reel < symbols.Length; reel++)
-                strips[reel] = Enumerable.Repeat(symbols[reel], 30).ToList();
+                strips[reel] = Enumerable.Repeat((int)symbols[reel], 30).ToList();
         }
 
         /// <summary>
@@ -62,7 +60,7 @@ namespace Tests
             int frames = 0;
             g.Driver.Then(() => Ready(g, 10)).Then(() =>
             {
-                Strips(g, false, Nine, Nine, Nine, Ten, Ten); // 20 at bet 10
+                Strips(g, false, SlotSymbol.Nine, SlotSymbol.Nine, SlotSymbol.Nine, SlotSymbol.Ten, SlotSymbol.Ten); // 20 at bet 10
                 g.Tap(SlotGameBarButton.Autostart);
                 Assert.Equal("AUTOSPIN ACTIVATED", Notice(g));
                 g.Tap(SlotGameBarButton.Stop);
@@ -72,7 +70,7 @@ namespace Tests
             }).Then(() => ++frames > 0 && g.Machine.SlotState != SlotMachineState.Ready).Then(() =>
             {
                 Assert.InRange(frames, 29, 32);
-                Strips(g, false, Nine, Ten, Jack, Jack, Jack); // no win
+                Strips(g, false, SlotSymbol.Nine, SlotSymbol.Ten, SlotSymbol.Jack, SlotSymbol.Jack, SlotSymbol.Jack); // no win
             }).Then(() => !AutoStart(g)).Then(() =>
             {
                 // 10 bet and 20 won and collected, then two lost games of 10.
@@ -118,8 +116,8 @@ namespace Tests
             {
                 dialog = GameDriver.Field<DialogBox>(g.Screen, "dialogbox");
                 orb = GameDriver.Field<SphereTouchAnimation>(dialog, "touch");
-                Strips(g, false, Scatter, Scatter, Scatter, Nine, Nine);
-                Strips(g, true, Nine, Nine, Ten, Ten, Wild); // a wild reel at the right
+                Strips(g, false, SlotSymbol.Scatter, SlotSymbol.Scatter, SlotSymbol.Scatter, SlotSymbol.Nine, SlotSymbol.Nine);
+                Strips(g, true, SlotSymbol.Nine, SlotSymbol.Nine, SlotSymbol.Ten, SlotSymbol.Ten, SlotSymbol.Wizard); // a wild reel at the right
                 g.Tap(SlotGameBarButton.Start);
             }).Then(() => g.Bar.StatusText == "YOU HAVE WON THE FEATURE!")
             .Then(() => g.State == GameState.FeatureStartSplash)
@@ -135,7 +133,7 @@ namespace Tests
             {
                 Assert.True(AutoStart(g));
                 Assert.Equal(1, GameDriver.Field<int>(g.Bar, "played"));
-                Strips(g, true, Nine, Nine, Ten, Ten, Ten);
+                Strips(g, true, SlotSymbol.Nine, SlotSymbol.Nine, SlotSymbol.Ten, SlotSymbol.Ten, SlotSymbol.Ten);
             }).Then(() => g.Bar.StatusText == "WALKING WILDS RESPIN!")
             .Then(() => g.Machine.SlotState == SlotMachineState.Animation).Then(() =>
             {
