@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using RENNONEX.Core.Compression;
-using RENNONEX.Logic;
 using Wizard.Logic;
 using Wizard.Objects;
 using Xunit;

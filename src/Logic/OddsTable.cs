@@ -1,7 +1,6 @@
 using System;
-using Wizard.Logic;
 
-namespace RENNONEX.Logic
+namespace Wizard.Logic
 {
     /// <summary>
     /// The pay table: what 3, 4 or 5 of a symbol pay, in multiples of the bet. The scatter pays

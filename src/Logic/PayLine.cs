@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using RENNONEX.Logic;
 using Wizard.Objects;
 using Wizard.Reels;
 
