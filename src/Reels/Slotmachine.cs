@@ -1069,7 +1069,7 @@ namespace Wizard.Reels
 		}
 		#endregion
 
-		#region public methods FEature
+		#region public methods Feature
 		public void StopWinAnimation()
 		{
 			UnloadWinAnimations();
